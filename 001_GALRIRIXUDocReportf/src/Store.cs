@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Morpher;
 using System.Resources;
 using System.Reflection;
 using Newtonsoft.Json;
