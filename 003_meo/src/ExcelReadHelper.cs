@@ -2,7 +2,6 @@ using CPW;
 using CPW.API;
 using CPW.Extra;
 using CPW.Kernel.CustomFilter;
-using CPW.Kernel.Enums;
 
 namespace meo
 {

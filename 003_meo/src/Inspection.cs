@@ -4,7 +4,6 @@ using System.Linq;
 using CPW.API;
 using CPW.Extra;
 using CPW.Kernel.CustomFilter;
-using CPW.Kernel.Enums;
 
 namespace meo
 {

@@ -257,7 +257,7 @@ namespace meo
                 Uri uri = PackUriHelper.CreatePartUri(new Uri(MecDataHelper.part_name, UriKind.Relative));
                 using (Stream s = p.CreatePart(uri, "text/xml", CompressionOption.Maximum).GetStream())
                 {
-                    using (TextWriter tw = new StreamWriter(s, Encoding.UTF8))
+                    using (System.IO.TextWriter tw = new StreamWriter(s, Encoding.UTF8))
                     {
                         tw.Write(mec_text);
                     }
@@ -273,7 +273,7 @@ namespace meo
                 using (Stream s = p.CreatePart(uri, "text/xml", CompressionOption.Maximum).GetStream())
                 {
 
-                    using (TextWriter tw = new StreamWriter(s, Encoding.UTF8 ) )
+                    using (System.IO.TextWriter tw = new StreamWriter(s, Encoding.UTF8 ) )
                     {
                         var serializer = new XmlSerializer(typeof(СписокКонтингента));
                         serializer.Serialize(tw, mec);

@@ -165,10 +165,10 @@ namespace meo
       using (var stream = new MemoryStream())
         using (var cs = new CryptoStream(stream, transform, CryptoStreamMode.Write))
         {
-          byte[] input = Encoding.Default.GetBytes(text);
+          byte[] input = Encoding.GetEncoding(1251).GetBytes(text);
           cs.Write(input, 0, input.Length);
           cs.FlushFinalBlock();
-          return Encoding.Default.GetString(stream.ToArray());
+          return Encoding.GetEncoding(1251).GetString(stream.ToArray());
         }
     }
 

@@ -174,9 +174,9 @@ namespace meo
 
         private string[] XmlNodeToSettingsStrings(XmlNode xml_node)
         {
-            if ((xml_node != null) && !string.IsNullOrEmpty(xml_node.InnerXml))
+            if ((xml_node != null) && !string.IsNullOrEmpty(xml_node.InnerText))
             {
-                return xml_node.InnerXml.Split(new [] { ';' });
+                return xml_node.InnerText.Split(new [] { ';' });
             }
 
             // An absent or empty node falls back to only the default URL, not the full default
@@ -188,7 +188,7 @@ namespace meo
         {
             if (xml_node != null)
             {
-                return xml_node.InnerXml;
+                return xml_node.InnerText;
             }
 
             return null;
@@ -240,18 +240,18 @@ namespace meo
             // A null certificate leaves the previously saved value in the file.
             if ((m_XmlNodeCertificate != null) && (Certificate != null))
             {
-                m_XmlNodeCertificate.InnerXml = Certificate.ToString();
+                m_XmlNodeCertificate.InnerText = Certificate.ToString();
             }
 
             if (m_XmlNodeUrlCPWService != null)
             {
-                m_XmlNodeUrlCPWService.InnerXml = UrlService;
+                m_XmlNodeUrlCPWService.InnerText = UrlService;
             }
 
             if (m_XmlNodeServices != null)
             {
                 // Separators at either end are trimmed so a reload does not produce empty entries.
-                m_XmlNodeServices.InnerXml = (Services != null) ? (string.Join(";", Services)).Trim(new[] { ';' }) : "";
+                m_XmlNodeServices.InnerText = (Services != null) ? (string.Join(";", Services)).Trim(new[] { ';' }) : "";
             }
 
             if (m_XmlNodeUseProxy != null)
@@ -261,12 +261,12 @@ namespace meo
 
             if (m_XmlNodeProxyServer != null)
             {
-                m_XmlNodeProxyServer.InnerXml = ProxyServer;
+                m_XmlNodeProxyServer.InnerText = ProxyServer;
             }
 
             if (m_XmlNodeProxyPort != null)
             {
-                m_XmlNodeProxyPort.InnerXml = ProxyPort;
+                m_XmlNodeProxyPort.InnerText = ProxyPort;
             }
 
             if (m_XmlNodeAuthorization != null)
@@ -276,12 +276,12 @@ namespace meo
 
             if (m_XmlNodeProxyUser != null)
             {
-                m_XmlNodeProxyUser.InnerXml = ProxyUser;
+                m_XmlNodeProxyUser.InnerText = ProxyUser;
             }
 
             if (m_XmlNodeProxyPassword != null)
             {
-                m_XmlNodeProxyPassword.InnerXml = ProxyPassword;
+                m_XmlNodeProxyPassword.InnerText = ProxyPassword;
             }
 
             SaveXML(m_XmlDocument);

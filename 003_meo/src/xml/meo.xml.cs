@@ -11,7 +11,7 @@ namespace meo.xml
 	/// without format conversion.
 	/// </summary>
 	[System.Serializable]
-    public class employeeCard
+    public class employeeCard : Base
     {
 		public string id { get; set; }
 		public string userId { get; set; }

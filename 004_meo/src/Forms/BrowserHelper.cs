@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Linq;
-using Geocontext;
 using System.Reflection;
 using log4net;
 
@@ -25,7 +24,8 @@ namespace meo.Forms
         public static Rectangle GetAbsoluteRectangle(HtmlElement element)
         {
             var result = element.OffsetRectangle;
-            for( var offset = element.OffsetParent; offset != null; offset = offset.OffsetParent )
+            // Mono wraps a missing offset parent instead of returning null, so the walk stops at the body.
+            for( var offset = element.OffsetParent; offset != null && offset.TagName != "BODY"; offset = offset.OffsetParent )
             {
                 result.Offset( offset.OffsetRectangle.Left, offset.OffsetRectangle.Top );
             }

@@ -2,16 +2,10 @@ using System;
 using System.Windows.Forms;
 using GALRIRIX.Forms;
 using CPW.API;
-using CPW.Filtering;
-using CPW.Filtering.Operators;
-using CPW.Entity;
-using GALRIRIX.Xml;
-using GALRIRIX.General;
 using System.Web.Services.Protocols;
 using System.Text;
 using GALRIRIX.Common;
 using log4net;
-using GALRIRIX.Reflection;
 using System.Security.Cryptography.X509Certificates;
 
 namespace meo.Forms
@@ -116,7 +110,7 @@ namespace meo.Forms
                 // afterwards.
                 Progress.HideP();
 
-                settings = CPW.API.Connection.EditSettings(settings);
+                settings = ConnectionSettings.EditSettings(settings);
                 Progress.ShowP(owner);
             }
 

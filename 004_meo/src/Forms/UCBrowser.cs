@@ -1,4 +1,3 @@
-using CPW.Data.Implementations;
 using log4net;
 using System;
 using System.Configuration;
@@ -312,7 +311,7 @@ namespace meo.Forms
 
         void fileMenuConnectionSettings_Click(object sender, EventArgs e)
         {
-            Connection.EditSettings();
+            ConnectionSettings.EditSettings();
         }
 
         void fileMenuPrintRefferal_Click(object sender, EventArgs e)

@@ -6,7 +6,6 @@ using GALRIRIX.Common;
 using CPW;
 using CPW.Extra;
 using CPW.API;
-using meo.Data;
 
 namespace meo.Forms
 {

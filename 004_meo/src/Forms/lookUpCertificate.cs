@@ -2,7 +2,6 @@ using System;
 using System.Security.Cryptography.X509Certificates;
 using CPW.Cryptography;
 using System.Drawing;
-using GALRIRIX.Commons;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Collections;
