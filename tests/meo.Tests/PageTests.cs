@@ -1,0 +1,387 @@
+// The program's page (html/index.html + js/meo-arm.js) in the main window as Program builds it
+// (Main hosting UCBrowser), run by the browser engine stand-in (MONO_BROWSER_ENGINE=webkit, set
+// here before the first WebBrowser is made). Each test runs in its own domain with meo.exe's
+// appSettings (the meomarket stand-in's address) and an entry assembly (its company and product
+// name the registry key of the recent files); the domain's data carries the results out.
+using System;
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Web.Script.Serialization;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+using meo.Forms;
+using Xunit;
+
+namespace meo.Tests
+{
+    public class PageTests : IDisposable
+    {
+        const string Meo =
+            "{\"tables\":{},\"data\":{" +
+            "\"MedicalCustomer\":{\"1\":{\"ID\":\"1\",\"title\":\"ООО Ромашка\",\"ogrn\":\"1027700000001\",\"okved\":\"10.1\",\"budget\":\"0\"," +
+            "\"employer_name\":\"Сидоров Олег Петрович\",\"employer_position\":\"Генеральный директор\"," +
+            "\"agent_name\":\"Петров Пётр Петрович\",\"agent_position\":\"главный инженер\"}}," +
+            "\"Staff\":{" +
+            "\"1\":{\"ID\":\"1\",\"last_name\":\"Иванова\",\"first_name\":\"Анна\",\"middle_name\":\"\",\"sex\":\"f\",\"birthday\":\"05.03.1980\"," +
+            "\"appointment\":\"Сварщик\",\"department\":\"Цех 1\",\"experience\":\"24\",\"issues\":[{\"id\":null,\"number\":\"1.2.\"}],\"works\":[]}," +
+            "\"2\":{\"ID\":\"2\",\"last_name\":\"Бобров\",\"first_name\":\"Иван\",\"sex\":\"m\",\"birthday\":\"\"," +
+            "\"appointment\":\"Токарь\",\"experience\":\"3\",\"issues\":[],\"works\":[{\"id\":null,\"number\":\"4.\"}]}}}}";
+
+        // as an older version wrote it: no Migrations table, the customer without the later fields
+        const string OlderMeo =
+            "{\"tables\":{\"MedicalCustomer\":{\"fields\":[\"ID\",\"title\",\"ogrn\",\"okved\"],\"auto_increment\":2}," +
+            "\"Staff\":{\"fields\":[\"ID\",\"last_name\"],\"auto_increment\":2}}," +
+            "\"data\":{\"MedicalCustomer\":{\"1\":{\"ID\":\"1\",\"title\":\"ООО Старое\",\"ogrn\":\"1027700000002\",\"okved\":\"1\"}}," +
+            "\"Staff\":{\"1\":{\"ID\":\"1\",\"last_name\":\"Старов\",\"issues\":[],\"works\":[]}}}}";
+
+        readonly string m_Folder = Path.Combine(Path.GetTempPath(), "meo_page_" + Guid.NewGuid().ToString("N"));
+        readonly meomarket.MarketServer m_Market;
+
+        public PageTests()
+        {
+            string data = Path.Combine(m_Folder, "market");
+            Directory.CreateDirectory(data);
+            File.WriteAllText(Path.Combine(data, meomarket.MarketServer.NewsFileName), "{ \"distrib_version_number\": 1, \"articles\": [] }");
+
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            m_Market = new meomarket.MarketServer(port, data);
+            m_Market.Start();
+        }
+
+        public void Dispose()
+        {
+            m_Market.Dispose();
+            Directory.Delete(m_Folder, true);
+        }
+
+        Dictionary<string, object> RunInPageDomain(CrossAppDomainDelegate job)
+        {
+            Environment.SetEnvironmentVariable("MONO_BROWSER_ENGINE", "webkit");
+
+            string config = Path.Combine(m_Folder, "meo.config");
+            File.WriteAllText(config, string.Format(
+                "<configuration><appSettings><add key=\"meomarket.base_url\" value=\"{0}\" />" +
+                "<add key=\"product.order_number\" value=\"1\" /></appSettings></configuration>", m_Market.BaseUrl));
+
+            string entry = Path.Combine(m_Folder, "meo_page_entry.exe");
+            CompilerResults compiled = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
+                new CompilerParameters { GenerateExecutable = true, OutputAssembly = entry },
+                "[assembly: System.Reflection.AssemblyCompany(\"meo.Tests\")]\n" +
+                "[assembly: System.Reflection.AssemblyProduct(\"PageTests\")]\n" +
+                "static class Program { static void Main() {} }");
+            Assert.False(compiled.Errors.HasErrors);
+
+            AppDomain domain = AppDomain.CreateDomain("page", null, new AppDomainSetup
+            {
+                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+                ConfigurationFile = config,
+            });
+            try
+            {
+                domain.SetData("folder", m_Folder);
+                domain.ExecuteAssembly(entry);
+                domain.DoCallBack(job);
+                return domain.GetData("results") as Dictionary<string, object>;
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        #region in the page domain
+
+        static string Folder
+        {
+            get { return (string)AppDomain.CurrentDomain.GetData("folder"); }
+        }
+
+        /// <summary>
+        /// The main window as Program shows it, with a file to open (null: the most recent one,
+        /// none here, so a new one); returns once the page and its script have loaded the content.
+        /// Message boxes are answered at once and their texts kept under "dialogs".
+        /// </summary>
+        static Main StartMain(string file_to_open, Dictionary<string, object> results)
+        {
+            UCBrowser.relative_path_to_index_html = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "html", "index.html");
+            Registry.CurrentUser.DeleteSubKeyTree(Base.RegistryKeyName, false);
+
+            var dialogs = new List<string>();
+            results["dialogs"] = dialogs;
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                {
+                    dialogs.Add(f.Text + ": " + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)));
+                    f.Close();
+                }
+            };
+            timer.Start();
+
+            var main = new Main();
+            main.FileToOpen_OnDocumentCompleted = file_to_open;
+            main.Show();
+            WaitFor(() => Document(main) != null && Document(main).InvokeScript("cpw_meo_arm_GetContentRevision") != null
+                && !Application.OpenForms.OfType<Progress>().Any());
+            return main;
+        }
+
+        static UCBrowser Browser(Main main)
+        {
+            return main.Controls.OfType<UCBrowser>().Single();
+        }
+
+        static HtmlDocument Document(Main main)
+        {
+            return Browser(main).Controls.OfType<WebBrowser>().Single().Document;
+        }
+
+        static void WaitFor(Func<bool> done)
+        {
+            DateTime until = DateTime.Now.AddSeconds(30);
+            while (!done())
+            {
+                if (DateTime.Now > until)
+                    throw new TimeoutException();
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// Closes the window with nothing left to save, so no save proposal is shown.
+        /// </summary>
+        static void Close(Main main)
+        {
+            Browser(main).Content.New();
+            main.Close();
+            main.Dispose();
+        }
+
+        static void Keep(Dictionary<string, object> results)
+        {
+            results["dialogs"] = ((List<string>)results["dialogs"]).ToArray();
+            AppDomain.CurrentDomain.SetData("results", results);
+        }
+
+        #endregion
+
+        static void NewSetSaveOpen()
+        {
+            var r = new Dictionary<string, object>();
+            Main main = StartMain(null, r);
+            IModel content = Browser(main).Content;
+            r["new"] = string.Format("{0} {1} {2} {3}", content.getRecordsCount(), content.isOgranizationValid(), content.NeedSave, content.CurrentFileName);
+
+            content.setContentText(Meo, "meo");
+            r["set"] = string.Format("{0} {1} {2} {3}", content.getRecordsCount(), content.getInvalidRecordsCount(), content.isOgranizationValid(), content.NeedSave);
+            r["default_name"] = content.getDefaultFileName();
+
+            string file = Path.Combine(Folder, "order.meo");
+            content.SaveAs(file);
+            r["saved_need_save"] = content.NeedSave;
+            r["saved"] = File.ReadAllText(file);
+
+            string older = Path.Combine(Folder, "older.meo");
+            File.WriteAllText(older, OlderMeo);
+            content.Open(older);
+            r["opened"] = content.getContentText("meo");
+            r["opened_state"] = string.Format("{0} {1} {2}", content.getRecordsCount(), content.NeedSave, content.CurrentFileName == older);
+            // the opened content changed on the page: the next revision check wants saving
+            Document(main).InvokeScript("cpw_meo_arm_SetContentFromFile", new object[] { OlderMeo.Replace("Старов", "Новиков"), "meo" });
+            ((Content)content).UpdateRevision();
+            r["changed_need_save"] = content.NeedSave;
+
+            Close(main);
+            Keep(r);
+        }
+
+        [Fact]
+        public void Content_NewSetSaveAndOpenOlderFile()
+        {
+            var r = RunInPageDomain(NewSetSaveOpen);
+
+            Assert.Empty((string[])r["dialogs"]);
+            Assert.Equal("0 False False ", r["new"]);
+            Assert.Equal("2 1 True True", r["set"]);
+            Assert.Equal("ООО Ромашка", r["default_name"]);
+            Assert.Equal(false, r["saved_need_save"]);
+
+            // the upload portion the program builds from the page's content
+            UploadPortion portion = MeoDataHelper.GetToUpload((string)r["saved"]);
+            Assert.Equal("ООО Ромашка", portion.inspection.Customer.Name);
+            Assert.Equal("Сидоров Олег Петрович", portion.inspection.EmployerFIO);
+            Assert.Equal(new[] { "Иванова Анна 05.03.1980 1.2.", "Бобров Иван  " },
+                portion.records.Select(c => string.Format("{0} {1} {2} {3}", c.lastName, c.firstName, c.birthday, c.issues.ToCommaSeparatedString())));
+            Assert.False(new Migrations().InitMigrationsNeedUpgrade((string)r["saved"]));
+
+            // the older file was upgraded on opening and not marked as changed
+            Assert.Equal("1 False True", r["opened_state"]);
+            var opened = (Dictionary<string, object>)new JavaScriptSerializer().DeserializeObject((string)r["opened"]);
+            var data = (Dictionary<string, object>)opened["data"];
+            var migrations = ((Dictionary<string, object>)data["Migrations"]).Values.Cast<Dictionary<string, object>>();
+            Assert.Equal(new[] { "00000001_Initial" }, migrations.Select(m => (string)m["Name"]));
+            var customer = (Dictionary<string, object>)((Dictionary<string, object>)data["MedicalCustomer"])["1"];
+            Assert.Equal("0", customer["budget"].ToString());
+            Assert.Equal(0, customer["nums_all_total"]);
+            Assert.Equal(true, r["changed_need_save"]);
+        }
+
+        /// <summary>
+        /// A 29n workbook: the card table under the named cell "Фамилия", "ФАКТОРЫ_И_РАБОТЫ" present.
+        /// </summary>
+        static string CreateWorkbook29()
+        {
+            var workbook = new XSSFWorkbook();
+            ISheet sheet = workbook.CreateSheet("Список");
+            sheet.CreateRow(0).CreateCell(0).SetCellValue("Фамилия");
+            IRow row = sheet.CreateRow(1);
+            string[] texts = { "иванова", "анна", "петровна", "123-456-789 00", "ж" };
+            for (int c = 0; c < texts.Length; c++)
+                row.CreateCell(c).SetCellValue(texts[c]);
+            ICellStyle date_style = workbook.CreateCellStyle();
+            date_style.DataFormat = workbook.CreateDataFormat().GetFormat("dd.mm.yyyy");
+            ICell birthday = row.CreateCell(5);
+            birthday.SetCellValue(new DateTime(1985, 4, 7));
+            birthday.CellStyle = date_style;
+            row.CreateCell(6).SetCellValue("Оператор");
+            row.CreateCell(7).SetCellValue("Цех 2");
+            row.CreateCell(9).SetCellValue(36);
+            row.CreateCell(10).SetCellValue("1.2, 4.1");
+            foreach (string name in new[] { "Фамилия", "ФАКТОРЫ_И_РАБОТЫ" })
+            {
+                IName n = workbook.CreateName();
+                n.NameName = name;
+                n.RefersToFormula = "'Список'!$A$1";
+            }
+            string file = Path.Combine(Folder, "list29.xlsx");
+            using (var fs = new FileStream(file, FileMode.Create))
+                workbook.Write(fs);
+            return file;
+        }
+
+        static void ImportFiles()
+        {
+            var r = new Dictionary<string, object>();
+            string mee = Path.Combine(Folder, "order.mee");
+            MeoDataHelper.WriteMee(Meo, mee);
+            Main main = StartMain(mee, r);
+            IModel content = Browser(main).Content;
+            r["mee"] = string.Format("{0} {1} {2}", content.getRecordsCount(), content.NeedSave, content.CurrentFileName == null);
+            Close(main);
+
+            var mec = new СписокКонтингента
+            {
+                Организация = new Организация { Наименование = "ООО Оценка", ОГРН = "1027700000003", ОКВЕД = "20.1" },
+                Сотрудники = new Сотрудники(),
+            };
+            Сотрудник employee = mec.Сотрудники.CreateAndAdd();
+            employee.Профессия = new Профессия { Название = "Лаборант", СтажМесяцев = 14 };
+            employee.Пол = Пол.Женский;
+            employee.ВредныеФакторы = new ВредныеФакторы();
+            employee.ВредныеФакторы.Add("3.1.", "");
+            employee.ВидыРабот = new ВидыРабот();
+            string mec_file = Path.Combine(Folder, "list.mec");
+            MecDataHelper.WriteMec(mec, mec_file);
+            main = StartMain(mec_file, r);
+            content = Browser(main).Content;
+            r["mec"] = string.Format("{0} {1} {2} {3} {4}", content.getRecordsCount(), content.getInvalidRecordsCount(),
+                content.isOgranizationValid(), content.NeedSave, content.CurrentFileName == null);
+
+            // the card table of a workbook as FileHelper.ImportFromExcel hands it to the page
+            string[][] rows = ExcelReadHelper.ReadFromFile(CreateWorkbook29());
+            r["excel_added"] = Document(main).InvokeScript("cpw_meo_arm_ImportCardsFromExcel",
+                new object[] { JsonHelper.CreateSerializer().Serialize(rows) });
+            r["content"] = content.getContentText("meo");
+            Close(main);
+            Keep(r);
+        }
+
+        [Fact]
+        public void Imports_MeeAndMecOnStart_ExcelRowsIntoThePage()
+        {
+            var r = RunInPageDomain(ImportFiles);
+
+            Assert.Empty((string[])r["dialogs"]);
+            // imported content is new and unsaved: it has no file name
+            Assert.Equal("2 True True", r["mee"]);
+            // the estimation list carries no names or birthdays: its card is not valid
+            Assert.Equal("1 1 True True True", r["mec"]);
+            Assert.Equal("1", r["excel_added"].ToString());
+
+            UploadPortion portion = MeoDataHelper.GetToUpload((string)r["content"]);
+            Assert.Equal("ООО Оценка", portion.inspection.Customer.Name);
+            Record from_mec = portion.records[0];
+            Assert.Equal("f 14 3.1. 1", string.Join(" ", from_mec.sex, from_mec.dutyPeriod, from_mec.issues.ToCommaSeparatedString(), from_mec.orderVersion));
+            Record from_excel = portion.records[1];
+            Assert.Equal("Иванова Анна Петровна f 07.04.1985 36 Оператор Цех 2",
+                string.Join(" ", from_excel.FIO, from_excel.sex, from_excel.birthday, from_excel.dutyPeriod, from_excel.appointment, from_excel.department));
+            Assert.Equal("2 1.2.,4.1.", from_excel.orderVersion + " " + from_excel.hazards.ToCommaSeparatedString());
+        }
+
+        static void ReportAndPriceRequest()
+        {
+            var r = new Dictionary<string, object>();
+            Main main = StartMain(null, r);
+            IModel content = Browser(main).Content;
+            content.setContentText(Meo, "meo");
+            HtmlDocument doc = Document(main);
+
+            // the page builds the report and clicks its print link; the program's handler
+            // (OpenPrintReport) cannot read the script object under Mono and fails there (the
+            // engine reports the error on its error output), so the report is read here by the
+            // script's own eval
+            TextWriter error = Console.Error;
+            var engine_errors = new StringWriter();
+            Console.SetError(engine_errors);
+            doc.InvokeScript("cpw_meo_arm_GenerateReport", new[] { "order" });
+            Console.SetError(error);
+            r["engine_errors"] = engine_errors.ToString();
+            r["report"] = doc.InvokeScript("eval", new[] { "cpw_meo_arm_GetReportToPrint().content" });
+
+            doc.InvokeScript("cpw_meo_arm_SendPriceRequest");
+            HtmlElement answer = doc.GetElementById("cpw-meo-arm-price-answer");
+            WaitFor(() => answer.InnerText != null && answer.InnerText.StartsWith("Ответ"));
+            r["answer"] = answer.InnerText;
+
+            Close(main);
+            Keep(r);
+        }
+
+        [Fact]
+        public void Report_AndPriceRequest_FromThePage()
+        {
+            var r = RunInPageDomain(ReportAndPriceRequest);
+
+            Assert.Empty((string[])r["dialogs"]);
+            Assert.Contains("OpenPrintReport", (string)r["engine_errors"]);
+            string report = meo.PrintHelper.ApplyFunctions((string)r["report"]);
+            Assert.Contains("согласно поименному списку (2 чел.)", report);
+            Assert.Contains("возложить на главного инженера Петрова Петра Петровича.", report);
+            Assert.Contains("Генеральный директор ____________________ Сидоров Олег Петрович", report);
+
+            // the site's answer reached the page; the request is the only one the site holds
+            Assert.StartsWith("Ответ на запрос цен: ", (string)r["answer"]);
+            string folder = Directory.GetDirectories(Path.Combine(m_Market.DataFolder, meomarket.MarketServer.PriceRequestsFolderName)).Single();
+            var fields = new JavaScriptSerializer().Deserialize<Dictionary<string, string>>(File.ReadAllText(Path.Combine(folder, "fields.json")));
+            Assert.Contains("ООО Ромашка", fields["Комментарий"]);
+            // the page's list is the program's own .mec format
+            СписокКонтингента mec = MecDataHelper.ReadMec(Path.Combine(folder, "СписокКонтингента.mec"));
+            Assert.Equal("ООО Ромашка", mec.Организация.Наименование);
+            Assert.Equal(new[] { "Женский 24 1.2.", "Мужской 3 " },
+                mec.Сотрудники.Select(c => string.Format("{0} {1} {2}", c.Пол, c.Профессия.СтажМесяцев,
+                    string.Join(",", c.ВредныеФакторы.Select(f => f.Номер)))));
+        }
+    }
+}
