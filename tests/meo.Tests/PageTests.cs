@@ -19,6 +19,10 @@ using NPOI.XSSF.UserModel;
 using meo.Forms;
 using Xunit;
 
+// The page and news tests start Windows Forms in domains of their own; Mono initialises Gtk for
+// the desktop colours in each, and two at once crash the process: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace meo.Tests
 {
     public class PageTests : IDisposable
