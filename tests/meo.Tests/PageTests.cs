@@ -1,15 +1,11 @@
 // The program's page (html/index.html + js/meo-arm.js) in the main window as Program builds it
 // (Main hosting UCBrowser), run by the browser engine stand-in (MONO_BROWSER_ENGINE=webkit, set
-// here before the first WebBrowser is made). Each test runs in its own domain with meo.exe's
-// appSettings (the meomarket stand-in's address) and an entry assembly (its company and product
-// name the registry key of the recent files); the domain's data carries the results out.
+// here before the first WebBrowser is made). Each test runs in its own domain as meo.exe runs
+// (ProgramDomain; the entry assembly's company and product name the registry key of the recent files).
 using System;
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
@@ -19,13 +15,9 @@ using NPOI.XSSF.UserModel;
 using meo.Forms;
 using Xunit;
 
-// The page and news tests start Windows Forms in domains of their own; Mono initialises Gtk for
-// the desktop colours in each, and two at once crash the process: the tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace meo.Tests
 {
-    public class PageTests : IDisposable
+    public class PageTests : ProgramDomain
     {
         const string Meo =
             "{\"tables\":{},\"data\":{" +
@@ -45,70 +37,12 @@ namespace meo.Tests
             "\"data\":{\"MedicalCustomer\":{\"1\":{\"ID\":\"1\",\"title\":\"ООО Старое\",\"ogrn\":\"1027700000002\",\"okved\":\"1\"}}," +
             "\"Staff\":{\"1\":{\"ID\":\"1\",\"last_name\":\"Старов\",\"issues\":[],\"works\":[]}}}}";
 
-        readonly string m_Folder = Path.Combine(Path.GetTempPath(), "meo_page_" + Guid.NewGuid().ToString("N"));
-        readonly meomarket.MarketServer m_Market;
-
-        public PageTests()
-        {
-            string data = Path.Combine(m_Folder, "market");
-            Directory.CreateDirectory(data);
-            File.WriteAllText(Path.Combine(data, meomarket.MarketServer.NewsFileName), "{ \"distrib_version_number\": 1, \"articles\": [] }");
-
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            m_Market = new meomarket.MarketServer(port, data);
-            m_Market.Start();
-        }
-
-        public void Dispose()
-        {
-            m_Market.Dispose();
-            Directory.Delete(m_Folder, true);
-        }
-
-        Dictionary<string, object> RunInPageDomain(CrossAppDomainDelegate job)
+        public PageTests() : base("{ \"distrib_version_number\": 1, \"articles\": [] }")
         {
             Environment.SetEnvironmentVariable("MONO_BROWSER_ENGINE", "webkit");
-
-            string config = Path.Combine(m_Folder, "meo.config");
-            File.WriteAllText(config, string.Format(
-                "<configuration><appSettings><add key=\"meomarket.base_url\" value=\"{0}\" />" +
-                "<add key=\"product.order_number\" value=\"1\" /></appSettings></configuration>", m_Market.BaseUrl));
-
-            string entry = Path.Combine(m_Folder, "meo_page_entry.exe");
-            CompilerResults compiled = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
-                new CompilerParameters { GenerateExecutable = true, OutputAssembly = entry },
-                "[assembly: System.Reflection.AssemblyCompany(\"meo.Tests\")]\n" +
-                "[assembly: System.Reflection.AssemblyProduct(\"PageTests\")]\n" +
-                "static class Program { static void Main() {} }");
-            Assert.False(compiled.Errors.HasErrors);
-
-            AppDomain domain = AppDomain.CreateDomain("page", null, new AppDomainSetup
-            {
-                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
-                ConfigurationFile = config,
-            });
-            try
-            {
-                domain.SetData("folder", m_Folder);
-                domain.ExecuteAssembly(entry);
-                domain.DoCallBack(job);
-                return domain.GetData("results") as Dictionary<string, object>;
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
         }
 
         #region in the page domain
-
-        static string Folder
-        {
-            get { return (string)AppDomain.CurrentDomain.GetData("folder"); }
-        }
 
         /// <summary>
         /// The main window as Program shows it, with a file to open (null: the most recent one,
@@ -120,18 +54,7 @@ namespace meo.Tests
             UCBrowser.relative_path_to_index_html = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "html", "index.html");
             Registry.CurrentUser.DeleteSubKeyTree(Base.RegistryKeyName, false);
 
-            var dialogs = new List<string>();
-            results["dialogs"] = dialogs;
-            var timer = new System.Windows.Forms.Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                {
-                    dialogs.Add(f.Text + ": " + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)));
-                    f.Close();
-                }
-            };
-            timer.Start();
+            AnswerDialogs(results);
 
             var main = new Main();
             main.FileToOpen_OnDocumentCompleted = file_to_open;
@@ -173,12 +96,6 @@ namespace meo.Tests
             main.Dispose();
         }
 
-        static void Keep(Dictionary<string, object> results)
-        {
-            results["dialogs"] = ((List<string>)results["dialogs"]).ToArray();
-            AppDomain.CurrentDomain.SetData("results", results);
-        }
-
         #endregion
 
         static void NewSetSaveOpen()
@@ -214,7 +131,7 @@ namespace meo.Tests
         [Fact]
         public void Content_NewSetSaveAndOpenOlderFile()
         {
-            var r = RunInPageDomain(NewSetSaveOpen);
+            var r = RunInDomain(NewSetSaveOpen);
 
             Assert.Empty((string[])r["dialogs"]);
             Assert.Equal("0 False False ", r["new"]);
@@ -315,7 +232,7 @@ namespace meo.Tests
         [Fact]
         public void Imports_MeeAndMecOnStart_ExcelRowsIntoThePage()
         {
-            var r = RunInPageDomain(ImportFiles);
+            var r = RunInDomain(ImportFiles);
 
             Assert.Empty((string[])r["dialogs"]);
             // imported content is new and unsaved: it has no file name
@@ -366,7 +283,7 @@ namespace meo.Tests
         [Fact]
         public void Report_AndPriceRequest_FromThePage()
         {
-            var r = RunInPageDomain(ReportAndPriceRequest);
+            var r = RunInDomain(ReportAndPriceRequest);
 
             Assert.Empty((string[])r["dialogs"]);
             Assert.Contains("OpenPrintReport", (string)r["engine_errors"]);
