@@ -23,6 +23,7 @@ namespace Mono.WebKit
         bool initialized;
         bool offline;
         bool renderPending;
+        bool loaded;
         readonly Navigation navigation;
 
         internal ScriptHost Script { get; private set; }
@@ -111,6 +112,16 @@ namespace Mono.WebKit
             if (url != null) Go(url);
         }
 
+        // WebBrowser.Refresh() asks for "reload if expired"; WinForms calls it from OnEnabledChanged,
+        // i.e. whenever a modal dialog disables and re-enables the form, after dropping its
+        // HtmlDocument. A file page never expires: it is kept with its script state, and only its
+        // completion is reported again, at once, so WinForms takes the document back.
+        internal void Reload(ReloadOption option)
+        {
+            if (option != ReloadOption.None) Reload();
+            else if (loaded && LoadFinished != null) LoadFinished(this, new LoadFinishedEventArgs(url));
+        }
+
         void LoadPage(string address)
         {
             var started = new LoadStartedEventArgs(address, "");
@@ -118,6 +129,7 @@ namespace Mono.WebKit
             if (started.Cancel) return;
 
             if (Script != null) Script.Stop();
+            loaded = false;
             url = address;
             document = new Document(this, address);
             if (LoadCommited != null) LoadCommited(this, new LoadCommitedEventArgs(address));
@@ -141,6 +153,7 @@ namespace Mono.WebKit
 
             renderPending = false;
             view.Show(document);
+            loaded = true;
             if (LoadFinished != null) LoadFinished(this, new LoadFinishedEventArgs(address));
         }
 
@@ -209,7 +222,7 @@ namespace Mono.WebKit
         public void Go(string url) { browser.Go(url); }
         public void Go(string url, LoadFlags flags) { browser.Go(url); }
         public void Reload() { browser.Reload(); }
-        public void Reload(ReloadOption option) { browser.Reload(); }
+        public void Reload(ReloadOption option) { browser.Reload(option); }
 
         public bool Back() { throw new NotImplementedException(); }
         public bool Forward() { throw new NotImplementedException(); }
