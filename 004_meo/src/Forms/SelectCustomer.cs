@@ -36,10 +36,9 @@ namespace meo.Forms
 
         private void SelectCustomer_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // A button's DialogResult closes the dialog with CloseReason None, so only the OK
-            // button path is checked here; the window's close box gives UserClosing and skips
-            // validation.
-            if ( CloseReason.None == e.CloseReason && DialogResult.OK == DialogResult)
+            // Only the OK button path is checked here; the window's close box leaves the dialog
+            // result Cancel and skips validation (Mono reports a button's close as UserClosing).
+            if (DialogResult.OK == DialogResult)
             {
                 // Invalid input keeps the dialog open so the user can correct it.
                 if (!ucSelectCustomer.TryOk())
