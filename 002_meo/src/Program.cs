@@ -149,9 +149,9 @@ namespace meo
             if (hierarchy.Root.Appenders.Count > 0)
             {
                 FileAppender log_file_appender = hierarchy.Root.Appenders[0] as FileAppender;
-                // Skips the move when the log already lies under AppDataPath, so repeated starts
+                // Skips the move when AppDataPath is empty or the log already lies under it, so repeated starts
                 // do not re-activate the appender.
-                if (log_file_appender != null &&
+                if (log_file_appender != null && !String.IsNullOrEmpty(AppDataPath) &&
                     !Path.GetFullPath(log_file_appender.File).StartsWith(Path.GetFullPath(AppDataPath))) 
                 {
                     string log_directory = AppDataPath;

@@ -222,11 +222,19 @@ namespace Mono.WebKit
             }
         }
 
-        // A click: the page's onclick first, then the C# HtmlElement.Click handlers.
+        // A click: the page's onclick first, then the C# HtmlElement.Click handlers. A handler's
+        // exception goes where WinForms sends it, also when the page's script clicked.
         internal void DoClick()
         {
             doc.browser.Script.RunOnClick(this);
-            RaiseClick();
+            try
+            {
+                RaiseClick();
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.Application.OnThreadException(ex);
+            }
         }
 
         #region IElement

@@ -260,15 +260,13 @@ namespace meo.Tests
             HtmlDocument doc = Document(main);
 
             // the page builds the report and clicks its print link; the program's handler
-            // (OpenPrintReport) cannot read the script object under Mono and fails there (the
-            // engine reports the error on its error output), so the report is read here by the
+            // (OpenPrintReport) cannot read the script object under Mono and fails there (its
+            // error goes to the thread exception handler), so the report is read here by the
             // script's own eval
-            TextWriter error = Console.Error;
-            var engine_errors = new StringWriter();
-            Console.SetError(engine_errors);
+            string handler_error = null;
+            Application.ThreadException += (s, e) => handler_error = e.Exception.StackTrace;
             doc.InvokeScript("cpw_meo_arm_GenerateReport", new[] { "order" });
-            Console.SetError(error);
-            r["engine_errors"] = engine_errors.ToString();
+            r["handler_error"] = handler_error;
             r["report"] = doc.InvokeScript("eval", new[] { "cpw_meo_arm_GetReportToPrint().content" });
 
             doc.InvokeScript("cpw_meo_arm_SendPriceRequest");
@@ -286,7 +284,7 @@ namespace meo.Tests
             var r = RunInDomain(ReportAndPriceRequest);
 
             Assert.Empty((string[])r["dialogs"]);
-            Assert.Contains("OpenPrintReport", (string)r["engine_errors"]);
+            Assert.Contains("OpenPrintReport", (string)r["handler_error"]);
             string report = meo.PrintHelper.ApplyFunctions((string)r["report"]);
             Assert.Contains("согласно поименному списку (2 чел.)", report);
             Assert.Contains("возложить на главного инженера Петрова Петра Петровича.", report);

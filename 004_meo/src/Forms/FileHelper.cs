@@ -30,9 +30,12 @@ namespace meo
 
         #region REGISTRY
 
+        /// <summary>
+        /// Пока признак не записан, автосохранение включено (как пункт меню в дизайнере).
+        /// </summary>
         public static bool SaveAutomatically
         {
-            get { return "1" == Convert.ToString(ReadValue(SaveAutomaticallyValueName)); }
+            get { return "0" != Convert.ToString(ReadValue(SaveAutomaticallyValueName)); }
             set { WriteValue(SaveAutomaticallyValueName, value ? "1" : "0"); }
         }
 
