@@ -42,13 +42,16 @@ namespace Reportf.Tests
             foreach (var f in functions) store.AddFunctions(f);
             store.AddJson(json);
             store.AddCustomParameter("PrintDate", "1 января 2024 г.");
-            IContext context = new Context(store);
+            Engine.ShowLog = false;
+            return GenerateFrom(store, template);
+        }
 
+        static byte[] GenerateFrom(Store store, string template)
+        {
             using (var tpl = new MemoryStream(Encoding.ASCII.GetBytes(template)))
             using (var report = new MemoryStream())
             {
-                Engine.ShowLog = false;
-                Engine.Do(tpl, context, report);
+                Engine.Do(tpl, new Context(store), report);
                 return report.ToArray();
             }
         }
@@ -124,6 +127,36 @@ namespace Reportf.Tests
             {
                 log.Close();
             }
+        }
+
+        class Order
+        {
+            [Property("Org", "Организация", "Название организации")]
+            public string Org = "Ромашка";
+
+            [Property("Staff", "Сотрудники", "Список сотрудников")]
+            public List<Person> Staff = new List<Person> { new Person() };
+        }
+
+        class Person
+        {
+            [Property("FIO", "ФИО", "Фамилия, имя, отчество")]
+            public string FIO = "Иванов";
+        }
+
+        [Fact]
+        public void AttributedObjectFillsTemplateAndDescribesItsNames()
+        {
+            var store = new Store(new Order());
+            Assert.Equal("Ромашка: Иванов", WithoutFontWords(GenerateFrom(store, "#Org#: #Staff[#FIO#]#")));
+
+            Assert.Equal(@"{""Org"":{""Name"":""Организация"",""Description"":""Название организации"",""Fields"":""""}," +
+                @"""Staff"":{""Fields"":[{""FIO"":{""Name"":""ФИО"",""Description"":""Фамилия, имя, отчество"",""Fields"":""""}}],""Name"":""Сотрудники"",""Description"":""Список сотрудников""}}",
+                Store.GenerateJsonSkeleton(new Order()));
+
+            var help = Store.GenerateCHMhelp(new List<Type> { typeof(Order) }, null);
+            Assert.Equal(new[] { "Org", "Staff" }, help.Select(p => p.NameToReplace));
+            Assert.Equal("FIO", ((PropertyCollection)help[1]).Items.Single().NameToReplace);
         }
     }
 }
