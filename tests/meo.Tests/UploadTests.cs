@@ -21,6 +21,14 @@ namespace meo.Tests
 
         public TestCertificate()
         {
+            // Now and then Mono does not find the imported key of a new certificate (about one key
+            // in thirty): that certificate is removed and another one made.
+            for (Certificate = Make(); !Certificate.HasPrivateKey || Certificate.GetRSAPrivateKey() == null; Certificate = Make())
+                Dispose();
+        }
+
+        private X509Certificate2 Make()
+        {
             Directory.CreateDirectory(dir);
             string key = Path.Combine(dir, "key.pem"), cer = Path.Combine(dir, "cert.pem"), pfx = Path.Combine(dir, "cert.pfx");
             Run("openssl", "req -x509 -utf8 -newkey rsa:2048 -nodes -days 2 -subj \"/CN=Upload Tester/O=meo tests\" -keyout \"" + key + "\" -out \"" + cer + "\"");
@@ -33,8 +41,9 @@ namespace meo.Tests
 
             string thumbprint = new X509Certificate2(cer).Thumbprint;
             store.Open(OpenFlags.ReadOnly);
-            Certificate = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false)[0];
+            X509Certificate2 certificate = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false)[0];
             store.Close();
+            return certificate;
         }
 
         private static void Run(string file, string args)
