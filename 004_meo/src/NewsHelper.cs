@@ -163,7 +163,7 @@ namespace meo
 			FileInfo[] files = di.GetFiles();
 			foreach (var fi in files)
 			{
-				if (0 != string.Compare(fi.FullName, file_name, true))
+				if (0 != string.Compare(fi.Name, download_filename, true))
 				{
 					fi.Delete();
 				}

@@ -28,12 +28,13 @@ namespace meo.Tests
         }
 
         /// <summary>
-        /// In the news domain: the distribution folder, news 1 already read, and the dialogs the
-        /// job opens answered at once (the install offer with "no"); their texts are kept.
+        /// In the news domain: the distribution folder named as Program names it (the app-data
+        /// folder + @"Selnoria\Meo" + "distr"), news 1 already read, and the dialogs the job opens
+        /// answered at once (the install offer with "no"); their texts are kept.
         /// </summary>
         static Timer AnswerNewsDialogs(Dictionary<string, object> results)
         {
-            NewsHelper.distr_folder = Path.Combine(Folder, "distr");
+            NewsHelper.distr_folder = Path.Combine(Path.Combine(Folder, @"Selnoria\Meo"), "distr");
             NewsHelper.LastMessageNumber = 1;
             return AnswerDialogs(results);
         }
@@ -73,7 +74,7 @@ namespace meo.Tests
 
             Assert.Equal(new[] { "SetupMeo_2.zip" }, (string[])result["files"]);
             Assert.Equal(File.ReadAllBytes(ServerDistrib(m_Folder)),
-                File.ReadAllBytes(Path.Combine(m_Folder, "distr", "SetupMeo_2.zip")));
+                File.ReadAllBytes(Path.Combine(m_Folder, "Selnoria", "Meo", "distr", "SetupMeo_2.zip")));
         }
 
         static void DownloadDamaged()
