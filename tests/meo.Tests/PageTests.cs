@@ -160,33 +160,53 @@ namespace meo.Tests
         }
 
         /// <summary>
-        /// A 29n workbook: the card table under the named cell "Фамилия", "ФАКТОРЫ_И_РАБОТЫ" present.
+        /// A workbook in the README's layout: the organisation in C2:C4 of the card sheet, the card
+        /// table's named cell in A6 with one card under it, the summary (if any) on a sheet of its
+        /// own under the named cell B1, its rows labelled in A.
         /// </summary>
-        static string CreateWorkbook29()
+        static string CreateWorkbook(IWorkbook workbook, string file, string[] names, string[] organization, object[] card, double[][] summary)
         {
-            var workbook = new XSSFWorkbook();
             ISheet sheet = workbook.CreateSheet("Список");
-            sheet.CreateRow(0).CreateCell(0).SetCellValue("Фамилия");
-            IRow row = sheet.CreateRow(1);
-            string[] texts = { "иванова", "анна", "петровна", "123-456-789 00", "ж" };
-            for (int c = 0; c < texts.Length; c++)
-                row.CreateCell(c).SetCellValue(texts[c]);
+            for (int i = 0; i < organization.Length; i++)
+                sheet.CreateRow(i + 1).CreateCell(2).SetCellValue(organization[i]);
+            sheet.CreateRow(5).CreateCell(0).SetCellValue(names[0]);
+            IRow row = sheet.CreateRow(6);
             ICellStyle date_style = workbook.CreateCellStyle();
             date_style.DataFormat = workbook.CreateDataFormat().GetFormat("dd.mm.yyyy");
-            ICell birthday = row.CreateCell(5);
-            birthday.SetCellValue(new DateTime(1985, 4, 7));
-            birthday.CellStyle = date_style;
-            row.CreateCell(6).SetCellValue("Оператор");
-            row.CreateCell(7).SetCellValue("Цех 2");
-            row.CreateCell(9).SetCellValue(36);
-            row.CreateCell(10).SetCellValue("1.2, 4.1");
-            foreach (string name in new[] { "Фамилия", "ФАКТОРЫ_И_РАБОТЫ" })
+            for (int c = 0; c < card.Length; c++)
+            {
+                if (card[c] is DateTime)
+                {
+                    row.CreateCell(c).SetCellValue((DateTime)card[c]);
+                    row.GetCell(c).CellStyle = date_style;
+                }
+                else if (card[c] is double)
+                    row.CreateCell(c).SetCellValue((double)card[c]);
+                else if (card[c] != null)
+                    row.CreateCell(c).SetCellValue((string)card[c]);
+            }
+            foreach (string name in names)
             {
                 IName n = workbook.CreateName();
                 n.NameName = name;
-                n.RefersToFormula = "'Список'!$A$1";
+                n.RefersToFormula = "'Список'!$A$6";
             }
-            string file = Path.Combine(Folder, "list29.xlsx");
+            if (summary != null)
+            {
+                ISheet summary_sheet = workbook.CreateSheet("Сводка");
+                summary_sheet.CreateRow(0).CreateCell(1).SetCellValue("всего");
+                for (int r = 0; r < summary.Length; r++)
+                {
+                    IRow summary_row = summary_sheet.CreateRow(r + 1);
+                    summary_row.CreateCell(0).SetCellValue("строка " + r);
+                    for (int c = 0; c < summary[r].Length; c++)
+                        summary_row.CreateCell(c + 1).SetCellValue(summary[r][c]);
+                }
+                IName n = workbook.CreateName();
+                n.NameName = "СВОДКА_ВСЕГО";
+                n.RefersToFormula = "'Сводка'!$B$1";
+            }
+            file = Path.Combine(Folder, file);
             using (var fs = new FileStream(file, FileMode.Create))
                 workbook.Write(fs);
             return file;
@@ -220,17 +240,27 @@ namespace meo.Tests
             r["mec"] = string.Format("{0} {1} {2} {3} {4}", content.getRecordsCount(), content.getInvalidRecordsCount(),
                 content.isOgranizationValid(), content.NeedSave, content.CurrentFileName == null);
 
-            // the card table of a workbook as FileHelper.ImportFromExcel hands it to the page
-            string[][] rows = ExcelReadHelper.ReadFromFile(CreateWorkbook29());
-            r["excel_added"] = Document(main).InvokeScript("cpw_meo_arm_ImportCardsFromExcel",
-                new object[] { JsonHelper.CreateSerializer().Serialize(rows) });
+            content.SaveAs(Path.Combine(Folder, "list.meo"));
+
+            // a 302n .xls with the organisation and the summary, then a 29n .xlsx with only
+            // the OKVED and no summary, as the file menu's Excel import reads them
+            FileHelper.ImportFromExcel(main, Document(main), CreateWorkbook(new NPOI.HSSF.UserModel.HSSFWorkbook(), "list302.xls",
+                new[] { "НОМЕР_СНИЛС" }, new[] { "ООО Ромашка", "1027700132195", "62.01" },
+                new object[] { "112-233-445 95", "петров", "иван", "сергеевич", "м", new DateTime(1979, 1, 2), "Сварщик", "Цех 1", null, 120.0, "1.2", "4.1" },
+                new[] { new[] { 10.0, 4, 1, 0 }, new[] { 8.0, 3, 0, 1 }, new[] { 6.0, 2, 0, 0 }, new[] { 1.0, 0, 0, 0 } }));
+            FileHelper.ImportFromExcel(main, Document(main), CreateWorkbook(new XSSFWorkbook(), "list29.xlsx",
+                new[] { "Фамилия", "ФАКТОРЫ_И_РАБОТЫ" }, new[] { "", "", "62.02" },
+                new object[] { "иванова", "анна", "петровна", "123-456-789 00", "ж", new DateTime(1985, 4, 7), "Оператор", "Цех 2", null, 36.0, "1.2, 4.1" },
+                null));
+            ((Content)content).UpdateRevision();
+            r["excel"] = string.Format("{0} {1} {2}", content.getRecordsCount(), content.isOgranizationValid(), content.NeedSave);
             r["content"] = content.getContentText("meo");
             Close(main);
             Keep(r);
         }
 
         [Fact]
-        public void Imports_MeeAndMecOnStart_ExcelRowsIntoThePage()
+        public void Imports_MeeAndMecOnStart_ExcelCardsOrganizationAndSummaryIntoThePage()
         {
             var r = RunInDomain(ImportFiles);
 
@@ -239,16 +269,26 @@ namespace meo.Tests
             Assert.Equal("2 True True", r["mee"]);
             // the estimation list carries no names or birthdays: its card is not valid
             Assert.Equal("1 1 True True True", r["mec"]);
-            Assert.Equal("1", r["excel_added"].ToString());
+            Assert.Equal("3 True True", r["excel"]);
 
             UploadPortion portion = MeoDataHelper.GetToUpload((string)r["content"]);
-            Assert.Equal("ООО Оценка", portion.inspection.Customer.Name);
+            Customer customer = portion.inspection.Customer;
+            Assert.Equal("ООО Ромашка 1027700132195 62.02", string.Join(" ", customer.Name, customer.OGRN, customer.OKVED));
+            Assert.Equal(new[] { 10, 4, 1, 0, 8, 3, 0, 1, 6, 2, 0, 0, 1, 0, 0, 0 }, new[] {
+                customer.nums_all_total, customer.nums_all_woman, customer.nums_all_child, customer.nums_all_invalid,
+                customer.nums_hazard_total, customer.nums_hazard_woman, customer.nums_hazard_child, customer.nums_hazard_invalid,
+                customer.nums_periodic_total, customer.nums_periodic_woman, customer.nums_periodic_child, customer.nums_periodic_invalid,
+                customer.nums_patholog_total, customer.nums_patholog_woman, customer.nums_patholog_child, customer.nums_patholog_invalid });
             Record from_mec = portion.records[0];
             Assert.Equal("f 14 3.1. 1", string.Join(" ", from_mec.sex, from_mec.dutyPeriod, from_mec.issues.ToCommaSeparatedString(), from_mec.orderVersion));
-            Record from_excel = portion.records[1];
+            Record from_xls = portion.records[1];
+            Assert.Equal("Петров Иван Сергеевич m 02.01.1979 120 Сварщик 1 1.2. 4.1.",
+                string.Join(" ", from_xls.FIO, from_xls.sex, from_xls.birthday, from_xls.dutyPeriod, from_xls.appointment,
+                    from_xls.orderVersion, from_xls.issues.ToCommaSeparatedString(), from_xls.works.ToCommaSeparatedString()));
+            Record from_xlsx = portion.records[2];
             Assert.Equal("Иванова Анна Петровна f 07.04.1985 36 Оператор Цех 2",
-                string.Join(" ", from_excel.FIO, from_excel.sex, from_excel.birthday, from_excel.dutyPeriod, from_excel.appointment, from_excel.department));
-            Assert.Equal("2 1.2.,4.1.", from_excel.orderVersion + " " + from_excel.hazards.ToCommaSeparatedString());
+                string.Join(" ", from_xlsx.FIO, from_xlsx.sex, from_xlsx.birthday, from_xlsx.dutyPeriod, from_xlsx.appointment, from_xlsx.department));
+            Assert.Equal("2 1.2.,4.1.", from_xlsx.orderVersion + " " + from_xlsx.hazards.ToCommaSeparatedString());
         }
 
         static void ReportAndPriceRequest()

@@ -11,8 +11,10 @@
 // пол "m"/"f", стаж (experience) - число месяцев; "issues" и "works" (списки {"id", "number"}),
 // а у карт по приказу 29н - "issues29" (вредные факторы и работы одним списком).
 //
-// Таблица Excel (строки отдаёт ExcelReadHelper, сюда их передаёт cpw_meo_arm_ImportCardsFromExcel).
-// Столбцы, начиная со столбца именованного диапазона:
+// Книга Excel (читает ExcelHelper, сюда её передаёт FileHelper.ImportFromExcel).
+// Организация - текстовые ячейки листа карт: C2 наименование, C3 ОГРН, C4 ОКВЭД (таблица карт
+// поэтому ниже 4-й строки). Карты - по строке на карту под ячейкой именованного диапазона;
+// столбцы, начиная со столбца этой ячейки:
 //   приказ 302н (диапазон "НОМЕР_СНИЛС"):
 //     СНИЛС | Фамилия | Имя | Отчество | Пол (м/ж) | Дата рождения | Должность | Подразделение |
 //     Специальность | Стаж, месяцев | Вредные факторы (номера пунктов через запятую) |
@@ -23,6 +25,10 @@
 //     Фамилия | Имя | Отчество | СНИЛС | Пол (м/ж) | Дата рождения | Должность | Подразделение |
 //     Специальность | Стаж, месяцев | Вредные факторы и работы (номера пунктов через запятую) |
 //     далее как у 302н, начиная с "Серия паспорта".
+//   Сводка (необязательна; на отдельном листе) - четыре строки под ячейкой "СВОДКА_ВСЕГО":
+//     всего работников, с вредными факторами, на периодический осмотр, с профпатологией
+//     (nums_all_*, nums_hazard_*, nums_periodic_*, nums_patholog_*); в каждой, начиная со столбца
+//     этой ячейки: всего | женщин | несовершеннолетних | инвалидов (*_total, *_woman, *_child, *_invalid).
 
 var cpw_meo_arm_CustomerFields = ["ID", "title", "ogrn", "okved", "address", "address_city", "address_province",
     "budget", "employer_name", "employer_position", "agent_name", "agent_position", "head_name", "head_position",
@@ -47,6 +53,9 @@ var cpw_meo_arm_ExcelColumns302 = ["snils", "last_name", "first_name", "middle_n
     "appointment", "department", "speciality", "experience", "issues", "works"].concat(cpw_meo_arm_ExcelTail);
 var cpw_meo_arm_ExcelColumns29 = ["last_name", "first_name", "middle_name", "snils", "sex", "birthday",
     "appointment", "department", "speciality", "experience", "issues29"].concat(cpw_meo_arm_ExcelTail);
+var cpw_meo_arm_ExcelOrganization = [["Name", "title"], ["OGRN", "ogrn"], ["OKVED", "okved"]];
+var cpw_meo_arm_ExcelSummaryRows = ["all", "hazard", "periodic", "patholog"];
+var cpw_meo_arm_ExcelSummaryColumns = ["total", "woman", "child", "invalid"];
 
 var cpw_meo_arm_Content = null;
 var cpw_meo_arm_Revision = 0;
@@ -366,8 +375,21 @@ function cpw_meo_arm_Date(text) {
 }
 
 // Строки таблицы Excel (JSON - массив массивов строк, первая строка ["order29"] у приказа 29н)
-// добавляются картами к списку. Возвращает число добавленных карт.
-function cpw_meo_arm_ImportCardsFromExcel(rows_json) {
+// добавляются картами к списку; непустые значения организации (JSON {Name, OGRN, OKVED} или null)
+// и сводка (JSON - строки сводки или null) заменяют поля организации. Возвращает число добавленных карт.
+function cpw_meo_arm_ImportCardsFromExcel(rows_json, organization_json, summary_json) {
+    var c = cpw_meo_arm_Customer();
+    var organization = organization_json ? JSON.parse(organization_json) : null;
+    for (var o = 0; organization && o < cpw_meo_arm_ExcelOrganization.length; o++) {
+        var text = cpw_meo_arm_Text(organization[cpw_meo_arm_ExcelOrganization[o][0]]);
+        if (text != "")
+            c[cpw_meo_arm_ExcelOrganization[o][1]] = text;
+    }
+    var summary = summary_json ? JSON.parse(summary_json) : null;
+    for (var s = 0; summary && s < cpw_meo_arm_ExcelSummaryRows.length; s++)
+        for (var k = 0; k < cpw_meo_arm_ExcelSummaryColumns.length; k++)
+            c["nums_" + cpw_meo_arm_ExcelSummaryRows[s] + "_" + cpw_meo_arm_ExcelSummaryColumns[k]] =
+                parseInt(cpw_meo_arm_Text((summary[s] || [])[k]), 10) || 0;
     var rows = JSON.parse(rows_json) || [];
     var columns = cpw_meo_arm_ExcelColumns302;
     var start = 0;

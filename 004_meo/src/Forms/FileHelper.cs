@@ -15,7 +15,7 @@ namespace meo
     /// Недавние файлы и признак автосохранения хранятся в реестре под Base.RegistryKeyName.
     /// В пространстве имён meo: его вызывают и Content, и формы.
     /// </summary>
-    class FileHelper
+    public class FileHelper
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(FileHelper));
 
@@ -219,18 +219,26 @@ namespace meo
             content.setContentText(JsonHelper.CreateSerializer().Serialize(meo_ojson), "mec");
         }
 
-        /// <summary>
-        /// Строки карт из книги Excel передаются странице (первая строка ["order29"] для формы 29н).
-        /// </summary>
         public static void ImportFromExcel(IWin32Window owner, HtmlDocument doc, IModel content)
         {
             string filename = ChooseFileToOpen(owner, ExcelFilter);
-            if (string.IsNullOrEmpty(filename))
-                return;
-            string[][] rows;
+            if (!string.IsNullOrEmpty(filename))
+                ImportFromExcel(owner, doc, filename);
+        }
+
+        /// <summary>
+        /// Строки карт (первая строка ["order29"] для формы 29н), организация (ячейки C2:C4 листа
+        /// карт) и сводка СВОДКА_ВСЕГО (null, если её нет) из книги Excel передаются странице.
+        /// </summary>
+        public static void ImportFromExcel(IWin32Window owner, HtmlDocument doc, string filename)
+        {
+            var excel = new ExcelHelper();
+            string[][] rows, summary;
             try
             {
-                rows = ExcelReadHelper.ReadFromFile(filename);
+                excel.ReadFromFile(filename);
+                rows = excel.GetCardsTableValues();
+                summary = excel.GetSummaryTableValues();
             }
             catch (MeoException e)
             {
@@ -238,7 +246,19 @@ namespace meo
                 MessageBox.Show(owner, e.Message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
-            doc.InvokeScript("cpw_meo_arm_ImportCardsFromExcel", new object[] { JsonHelper.CreateSerializer().Serialize(rows) });
+            Organization_fields organization = null;
+            try
+            {
+                organization = excel.GetOgranizationValues();
+            }
+            catch (Exception e)
+            {
+                // нет строк или ячеек C2:C4, или в них не текст: карты загружаются без организации
+                log.Error("can not read the organization from excel file", e);
+            }
+            var serializer = JsonHelper.CreateSerializer();
+            doc.InvokeScript("cpw_meo_arm_ImportCardsFromExcel",
+                new object[] { serializer.Serialize(rows), serializer.Serialize(organization), serializer.Serialize(summary) });
         }
 
         #endregion
