@@ -137,10 +137,10 @@ namespace meo
 				Directory.CreateDirectory(distr_folder);
 			}
 
-			WebClient wc = new WebClient();
 			string file_name = Path.Combine(distr_folder, download_filename);
 			Forms.Progress.ShowMessage("Запускаем загрузку файла");
-			wc.DownloadFile(ServerArm_url, file_name);
+			using (WebClient wc = new WebClient())
+				wc.DownloadFile(ServerArm_url, file_name);
 
 			Forms.Progress.ShowMessage("Загрузили дистрибутив, проверяем его параметры..");
 			// Проверяем подлинность загруженного файла

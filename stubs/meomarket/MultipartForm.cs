@@ -19,7 +19,7 @@ namespace meomarket
 
         /// <summary>
         /// Части тела по разделителю из Content-Type. Тело может начинаться с "\r\n" перед первым
-        /// разделителем и кончаться разделителем без завершающих "--".
+        /// разделителем и должно кончаться завершающим разделителем ("--" после него).
         /// </summary>
         public static List<Part> Parse(string content_type, byte[] body)
         {
@@ -39,13 +39,14 @@ namespace meomarket
             while (pos >= 0)
             {
                 int start = pos + delimiter.Length;
-                int next = IndexOf(data, delimiter, start);
-                int end = next < 0 ? data.Length : next;
                 // "--" после разделителя - конец тела
-                if (end - start >= 2 && data[start] == '-' && data[start + 1] == '-')
+                if (data.Length - start >= 2 && data[start] == '-' && data[start + 1] == '-')
                     break;
-                if (end - start > 2)
-                    parts.Add(ParsePart(data, start + 2, end));
+                int next = IndexOf(data, delimiter, start);
+                if (next < 0)
+                    throw new FormatException("body without the closing delimiter");
+                if (next - start > 2)
+                    parts.Add(ParsePart(data, start + 2, next));
                 pos = next;
             }
             return parts;

@@ -123,6 +123,9 @@ namespace meo.Tests
             Document(main).InvokeScript("cpw_meo_arm_SetContentFromFile", new object[] { OlderMeo.Replace("Старов", "Новиков"), "meo" });
             ((Content)content).UpdateRevision();
             r["changed_need_save"] = content.NeedSave;
+            // the page's Save link saves a file that has a name
+            Document(main).InvokeScript("eval", new[] { "document.getElementById('cpw-meo-arm-save').click()" });
+            r["link_saved"] = content.NeedSave + " " + File.ReadAllText(older).Contains("Новиков");
 
             Close(main);
             Keep(r);
@@ -157,6 +160,7 @@ namespace meo.Tests
             Assert.Equal("0", customer["budget"].ToString());
             Assert.Equal(0, customer["nums_all_total"]);
             Assert.Equal(true, r["changed_need_save"]);
+            Assert.Equal("False True", r["link_saved"]);
         }
 
         /// <summary>
@@ -309,10 +313,19 @@ namespace meo.Tests
             r["handler_error"] = handler_error;
             r["report"] = doc.InvokeScript("eval", new[] { "cpw_meo_arm_GetReportToPrint().content" });
 
+            // two requests at once, the first to a site that does not answer: each gets its callback
+            doc.InvokeScript("eval", new[] { "var statuses = []; var show = ajax_callback; ajax_callback = function (s, t) { statuses.push(s); show(s, t); }" });
+            string site = (string)doc.InvokeScript("eval", new[] { "cpw_meo_arm_base_meomarket_url" });
+            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            doc.InvokeScript("cpw_meo_arm_Set_base_meomarket_api_url", new[] { "http://" + closed.LocalEndpoint + "/" });
+            closed.Stop();
             doc.InvokeScript("cpw_meo_arm_SendPriceRequest");
-            HtmlElement answer = doc.GetElementById("cpw-meo-arm-price-answer");
-            WaitFor(() => answer.InnerText != null && answer.InnerText.StartsWith("Ответ"));
-            r["answer"] = answer.InnerText;
+            doc.InvokeScript("cpw_meo_arm_Set_base_meomarket_api_url", new[] { site });
+            doc.InvokeScript("cpw_meo_arm_SendPriceRequest");
+            WaitFor(() => "2" == doc.InvokeScript("eval", new[] { "statuses.length" }).ToString());
+            r["statuses"] = doc.InvokeScript("eval", new[] { "statuses.join(' ')" });
+            r["answer"] = doc.GetElementById("cpw-meo-arm-price-answer").InnerText;
 
             Close(main);
             Keep(r);
@@ -331,6 +344,7 @@ namespace meo.Tests
             Assert.Contains("Генеральный директор ____________________ Сидоров Олег Петрович", report);
 
             // the site's answer reached the page; the request is the only one the site holds
+            Assert.Equal("500 200", r["statuses"]);
             Assert.StartsWith("Ответ на запрос цен: ", (string)r["answer"]);
             string folder = Directory.GetDirectories(Path.Combine(m_Market.DataFolder, meomarket.MarketServer.PriceRequestsFolderName)).Single();
             var fields = new JavaScriptSerializer().Deserialize<Dictionary<string, string>>(File.ReadAllText(Path.Combine(folder, "fields.json")));

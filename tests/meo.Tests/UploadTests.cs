@@ -232,6 +232,26 @@ namespace meo.Tests
             Assert.Equal(2, Inspection.FindRowsForCustomer(c, customer.id_Customer).Count);
         }
 
+        [Fact]
+        public void AnotherCustomerChosenInTheDialog_ForgetsTheFieldUpdateOfTheFirst()
+        {
+            // the server holds the file's customer as it is and, under the same name, one with another OKVED
+            Upload(Content("10.11", "Иванов Иван Иванович"), new UploadOptionsWithInspection());
+            Upload(Content("47.91", "Петров Пётр Петрович"), new UploadOptionsWithInspection());
+
+            using (var dialog = new meo.Forms.UCSelectCustomer())
+            {
+                Assert.True(dialog.DataLoad(MeoDataHelper.GetToUpload(Content("10.11")).inspection.Customer, Connect()));
+                var customers = (System.Windows.Forms.ListBox)dialog.Controls.Find("lbCustomers", true).Single();
+                customers.SelectedIndex = 0;
+                customers.SelectedIndex = 1;
+                var options = new UploadOptionsWithInspection();
+                dialog.DataSave(options);
+                Assert.Equal("47.91", dialog.SelectedCustomer.OKVED);
+                Assert.False(options.UpdateCustomer);
+            }
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]

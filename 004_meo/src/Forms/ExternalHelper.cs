@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.ComponentModel;
 using System.Threading;
@@ -98,54 +99,71 @@ namespace meo.Forms
             return ReadResponce(request, out status);
         }
 
-        object ajax_options;
+        // the page's requests in the order of the ajax calls, each with its Authorization header
+        readonly Queue<object[]> ajax_requests = new Queue<object[]>();
         string ajax_Authorization;
         
         public void ajax(object options, object headers)
         {
-            ajax_options = options;
+            string authorization = null;
             if (headers != null)
                 try
                 {
-                    ajax_Authorization = (string)BrowserHelper.GetJSField(headers, "Authorization");
+                    authorization = (string)BrowserHelper.GetJSField(headers, "Authorization");
                 }
                 catch { }
+            lock (ajax_requests)
+                ajax_requests.Enqueue(new object[] { options, authorization });
         }
 
         void m_BackgrowndWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             while (true)
             {
-                var opt = ajax_options;
-                if (null == opt)
+                object[] request = null;
+                lock (ajax_requests)
+                    if (ajax_requests.Count > 0)
+                        request = ajax_requests.Dequeue();
+                if (null == request)
                 {
                     Thread.Sleep(10);
                     continue;
                 }
 
-                ajax_options = null;
-                var url = (string)BrowserHelper.GetJSField(opt, "url");
-                if (false == url.StartsWith("http"))
-                    url = "http://ajax-host.example" + url;
-
-                var type = (string)BrowserHelper.GetJSField(opt, "type");
+                var opt = request[0];
+                ajax_Authorization = (string)request[1];
                 HttpStatusCode status = HttpStatusCode.InternalServerError;
                 string result_text = string.Empty;
-
-                if ("GET" == type)
-                    result_text = HttpGet(url, out status);
-                else
+                try
                 {
-                    var oData = BrowserHelper.GetJSField(opt, "data");
-                    var data_string = oData as string;
-                    if (null != data_string)
-                        result_text = HttpPost(url, data_string, out status);
+                    var url = (string)BrowserHelper.GetJSField(opt, "url");
+                    if (false == url.StartsWith("http"))
+                        url = "http://ajax-host.example" + url;
+
+                    var type = (string)BrowserHelper.GetJSField(opt, "type");
+
+                    if ("GET" == type)
+                        result_text = HttpGet(url, out status);
                     else
                     {
-                        var FormData = BrowserHelper.GetJSField(opt, "FormaData") as string;
-                        if(!string.IsNullOrEmpty( FormData ))
-                            result_text = AjaxFormDataDispatch(url, type, oData, FormData, opt, out status);
+                        var oData = BrowserHelper.GetJSField(opt, "data");
+                        var data_string = oData as string;
+                        if (null != data_string)
+                            result_text = HttpPost(url, data_string, out status);
+                        else
+                        {
+                            var FormData = BrowserHelper.GetJSField(opt, "FormaData") as string;
+                            if(!string.IsNullOrEmpty( FormData ))
+                                result_text = AjaxFormDataDispatch(url, type, oData, FormData, opt, out status);
+                        }
                     }
+                }
+                catch (Exception ex)
+                {
+                    // a request without url or without the server's response: the page gets the error and
+                    // the worker goes on with the next request
+                    log.Error("ajax request failed", ex);
+                    result_text = ex.Message;
                 }
 
                 m_Browser.Invoke((MethodInvoker)(() =>
@@ -201,7 +219,9 @@ namespace meo.Forms
 
             write_content_to_stream.Invoke(request_stream);
 
-            request_stream.Write(boundarybytes, 0, boundarybytes.Length);
+            // the file is the last part: the body ends with the closing delimiter "\r\n--boundary--\r\n"
+            byte[] closing_bytes = Encoding.ASCII.GetBytes(Encoding.ASCII.GetString(boundarybytes).TrimEnd() + "--\r\n");
+            request_stream.Write(closing_bytes, 0, closing_bytes.Length);
         }
         public static string HttpUPostploadFile(string url, out HttpStatusCode status, string file_path, string file_param_name, string file_contentType, Action<System.IO.Stream> write_content_to_stream, params string[] parameters)
         {

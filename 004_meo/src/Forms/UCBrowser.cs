@@ -156,10 +156,7 @@ namespace meo.Forms
 
         void UCBrowser_Save(object sender, HtmlElementEventArgs e)
         {
-            if (string.IsNullOrEmpty(m_Content.CurrentFileName))
-            {
-                FileSaveAs();
-            }
+            FileSave();
         }
 
         void UCBrowser_Print(object sender, HtmlElementEventArgs e)

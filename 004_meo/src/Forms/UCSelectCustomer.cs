@@ -319,6 +319,8 @@ namespace meo.Forms
                     FillInspections(connection, customer); // Заполняем списком существующих осмотров для данной организации.
 
                     // Есть ли конфликты в полях организации в файле и выбранной организации.
+                    // The choice made for the previously selected customer does not carry over.
+                    rbUpdateFields.Checked = rbDoNotUpdateFields.Checked = false;
                     bool selecteCustomerIsUptodate = false;
                     txtConflictFields.Text = 
                         Customer.CompareCustomers(this.customerFromFile, customer, ref selecteCustomerIsUptodate);
