@@ -127,13 +127,14 @@ namespace GALRIRIX.UDoc.Reportf
             	
             	string newRTF =rtf;
             	
-            	// The Calibri entry takes the next free font number, which is the current count;
-            	// for example, three fonts give \f3.
+            	// The Calibri entry takes the next free font number, one above the highest; for
+            	// example, \f0 and \f2 give \f3.
             	if (newRTF.IndexOf(@"\fonttbl")>0)
             	{
                	  // Добавляем шрифт Calibri для кириллицы
-            	  string addedFont=@"{\f"+ fonts.Count.ToString() + @"\fnil\fcharset204 Calibri;}";
-                  fonts.Add(new Font(){Name="Calibri",Number=fonts.Count,Fcharset=204});
+            	  int number=fonts.Select(f => f.Number + 1).DefaultIfEmpty(0).Max();
+            	  string addedFont=@"{\f"+ number.ToString() + @"\fnil\fcharset204 Calibri;}";
+                  fonts.Add(new Font(){Name="Calibri",Number=number,Fcharset=204});
                   string fonttbl= wordFonttbl.Value.Insert(wordFonttbl.Value.Length-1,addedFont); 
                   newRTF=newRTF.Replace(wordFonttbl.Value,fonttbl );
                   // The rewritten template is re-encoded with the system default code page and

@@ -190,7 +190,7 @@ namespace GALRIRIX.UDoc.Reportf
             String content = StreamTable.ToString();
 
             int index = content.IndexOf("\\par");
-            if (index >= 0) content.Remove(index, 5);
+            if (index >= 0) content = content.Remove(index, 5);
 
             ASCIIEncoding encoding = new ASCIIEncoding();
             if (CurrentRoot != null)
@@ -339,9 +339,10 @@ namespace GALRIRIX.UDoc.Reportf
                 StreamParam.Append(encoding.GetString(new byte[] { (byte)convert })[0]);
 
                 Buffer.Clear();
-                // Clearing the quote flag here means any later letters in the same control
-                // sequence are skipped rather than taken as more hex digits.
+                // The escape ends here, so later letters and digits belong to the name and are not
+                // taken as more hex digits.
                 OneQuote = false;
+                IsKeyWord = false;
             }
         }
 
@@ -484,6 +485,7 @@ namespace GALRIRIX.UDoc.Reportf
             if (f.IndexOf('.') > 0)
             {
                 int endFuncInd = f.IndexOf('(');
+                if (endFuncInd < 0) endFuncInd = f.Length;
                 string funcName = f.Substring(0, endFuncInd).Replace(" ", "");
 
                 f = funcName + f.Substring(endFuncInd);
@@ -549,11 +551,12 @@ namespace GALRIRIX.UDoc.Reportf
                 IStringParameter p = null;
 
                 // An argument starting with "$" is a nested call; it is evaluated now and its
-                // result is stored as plain text with quotes removed.
+                // result is stored as plain text with quotes removed. A name that is no function
+                // gives no argument.
                 if (args.IndexOf('$') == 0)
                 {
                     IFunctionParameter fn = ParseFunction(args);
-                    p = new StringParameter(
+                    p = fn == null ? null : new StringParameter(
                             (fn.Invoke().Replace(@"""", string.Empty)
                                 .Replace(@"“", string.Empty)
                                 .Replace(@"”", string.Empty)).Trim());
@@ -605,8 +608,15 @@ namespace GALRIRIX.UDoc.Reportf
                         }
                     }
 
-                    // An argument ends at a separating comma or at the last character. In the
-                    // last-character case, that character has not yet been appended at this point.
+                    // Separator commas are not copied into the argument; commas inside parentheses
+                    // or quotes are.
+                    if ((args[i] != ',' || exclude == true) || (args[i] == ',' && Count == 1))
+                    {
+                        Arg.Append(args[i]);
+                    }
+
+                    // An argument ends at a separating comma or at the last character, which has
+                    // been appended above.
                     if ((args[i] == ',' && exclude == false && (Count > 1 || Count == 0))
                         || ((i + 1) == args.Length))
                     {
@@ -618,7 +628,7 @@ namespace GALRIRIX.UDoc.Reportf
                         if (strCurrArg.IndexOf('$') == 0)
                         {
                             IFunctionParameter fn = ParseFunction(strCurrArg);
-                            p = new StringParameter(
+                            p = fn == null ? null : new StringParameter(
                                 (fn.Invoke().Replace(@"""", string.Empty)
                                             .Replace(@"“", string.Empty)
                                             .Replace(@"”", string.Empty)).Trim());
@@ -641,13 +651,6 @@ namespace GALRIRIX.UDoc.Reportf
                         }
 
                         Arg.Length = 0;
-                    }
-
-                    // Separator commas are not copied into the argument; commas inside parentheses
-                    // or quotes are.
-                    if ((args[i] != ',' || exclude == true) || (args[i] == ',' && Count == 1))
-                    {
-                        Arg.Append(args[i]);
                     }
                 }
             }

@@ -132,7 +132,8 @@ namespace GALRIRIX.UDoc.Reportf
 		{
 		   ICollectionParameter collection;
 		   // Scalar array items become string parameters, with JSON null kept as a null value; any
-		   // other item becomes an object parameter parsed from its own JSON text.
+		   // other item becomes an object parameter parsed from its own JSON text, or, for an inner
+		   // array, holding that array under the same key.
 		   data.Add(key.ToString(),collection = new CollectionParameter() {Parent = data});
 		   foreach (var item in value)
 		   {
@@ -144,7 +145,8 @@ namespace GALRIRIX.UDoc.Reportf
 		   	 else {
 		   	 	IObjectParameter  tmp; 
 		   	 	collection.Add(tmp=new ObjectParameter() {Parent = collection});
-		        AddJson(item.ToString(), tmp);
+		   	 	if (item is JArray) AddJsonArray(tmp, key, item as JArray);
+		        else AddJson(item.ToString(), tmp);
 		   	 }
 		   }
 		}
@@ -277,14 +279,14 @@ namespace GALRIRIX.UDoc.Reportf
 		}
 		
 		/// <summary>
-		/// Puts o under its own key on the root; its functions are registered on that node and not
-		/// on the root.
+		/// Puts o under its own key on the root; its functions, if it has any, are registered on that
+		/// node and not on the root.
 		/// </summary>
 		public void AddObject(string key, object o)
 		{
 			ObjectParameter tmp = new ObjectParameter();
 			_Root.Add(key,tmp);
-			AddFunctions( o as IFunctions, tmp);
+			if (o is IFunctions) AddFunctions( o as IFunctions, tmp);
 			AddObject(o, tmp);
 		}
 		
@@ -561,7 +563,7 @@ namespace GALRIRIX.UDoc.Reportf
 				if (dictionary != null)
 					foreach (var item3 in dictionary.Keys)
 					{
-						jsonData.Add(item3.ToString(), childrenObjInOwnObj);
+						jsonData.Add(item3.ToString(), dictionary[item3]);
 					}
 
 				return;

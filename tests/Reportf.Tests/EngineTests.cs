@@ -82,6 +82,24 @@ namespace Reportf.Tests
         }
 
         [Fact]
+        public void CalibriTakesAFreeFontNumber()
+        {
+            string text = Cp1251.GetString(Generate(@"{\fonttbl{\f0\fcharset0 Arial;}{\f2\fcharset0 Courier;}}#Org#", @"{""Org"": ""Ромашка""}"));
+
+            Assert.Equal(@"{\fonttbl{\f0\fcharset0 Arial;}{\f2\fcharset0 Courier;}{\f3\fnil\fcharset204 Calibri;}}\f3 Ромашка", text);
+        }
+
+        [Fact]
+        public void FunctionArgumentsKeepTheirTextAndSkipWhatNamesNoFunction()
+        {
+            string json = @"{""Org"": {""Name"": ""Ромашка""}}";
+            Assert.Equal("a15", WithoutFontWords(Generate(@"#$IfNotLast(""a"", 15)#", json)));
+            Assert.Equal("", WithoutFontWords(Generate("#$IfNotLast($Nope(1))#", json)));
+            Assert.Equal("a", WithoutFontWords(Generate(@"#$IfNotLast(""a"", $Nope(1))#", json)));
+            Assert.Equal("a", WithoutFontWords(Generate(@"#$IfNotLast(""a"", $Org.Name)#", json)));
+        }
+
+        [Fact]
         public void NameInEscapesIsDecodedAndValueIsWrittenIn1251()
         {
             // "Имя" written by Word as \'xx escapes, with a control group in the middle.
@@ -91,6 +109,8 @@ namespace Reportf.Tests
             expected.AddRange(Cp1251.GetBytes("Анна"));
             expected.Add((byte)'>');
             Assert.Equal(expected.ToArray(), report);
+            // "Имя1": letters after an escape belong to the name.
+            Assert.Equal("Анна", WithoutFontWords(Generate(@"#\'c8\'ec\'ff1#", @"{""Имя1"": ""Анна""}")));
         }
 
         [Fact]
@@ -101,6 +121,9 @@ namespace Reportf.Tests
             string text = WithoutFontWords(Generate("#Staff[#FIO#/#Pos.Name#/#Org#]#", json));
 
             Assert.Equal("Иванов/врач/Ромашка", text);
+            // The paragraph mark after the opening line is dropped; arrays of arrays are tables too.
+            Assert.Equal("Иванов\\par\n", WithoutFontWords(Generate("#Staff[\\par\n#FIO#\\par\n]#", json)));
+            Assert.Equal("12", WithoutFontWords(Generate("#M[#M[#x#]#]#", @"{""M"": [[{""x"": ""1""}], [{""x"": ""2""}]]}")));
         }
 
         [Fact]
@@ -144,6 +167,12 @@ namespace Reportf.Tests
             public string FIO = "Иванов";
         }
 
+        class Codes
+        {
+            [Property("Codes", "Коды", "Коды организации")]
+            public Dictionary<string, string> Items = new Dictionary<string, string> { { "Ogrn", "102" } };
+        }
+
         [Fact]
         public void AttributedObjectFillsTemplateAndDescribesItsNames()
         {
@@ -157,6 +186,11 @@ namespace Reportf.Tests
             var help = Store.GenerateCHMhelp(new List<Type> { typeof(Order) }, null);
             Assert.Equal(new[] { "Org", "Staff" }, help.Select(p => p.NameToReplace));
             Assert.Equal("FIO", ((PropertyCollection)help[1]).Items.Single().NameToReplace);
+
+            Assert.Equal(@"{""Ogrn"":""102""}", Store.GenerateJsonSkeleton(new Codes()));
+            var keyed = new Store();
+            keyed.AddObject("order", new Order());
+            Assert.Equal("Ромашка", WithoutFontWords(GenerateFrom(keyed, "#order.Org#")));
         }
     }
 }
