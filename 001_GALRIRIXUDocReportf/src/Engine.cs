@@ -111,9 +111,8 @@ namespace GALRIRIX.UDoc.Reportf
                   {
                       if (countOpenBraces==1) {
                           Font font=ParseFont(strBuild.ToString());
-                          // Only the last font parsed decides this flag, so a charset 204 font
-                          // earlier in the table does not stop Calibri from being added.
-                          findCalibri=font.Fcharset==204;
+                          // Any charset 204 font in the table stops Calibri from being added.
+                          findCalibri=findCalibri || font.Fcharset==204;
                           fonts.Add(font);
                           strBuild.Length=0;
                       }
@@ -137,9 +136,9 @@ namespace GALRIRIX.UDoc.Reportf
                   fonts.Add(new Font(){Name="Calibri",Number=number,Fcharset=204});
                   string fonttbl= wordFonttbl.Value.Insert(wordFonttbl.Value.Length-1,addedFont); 
                   newRTF=newRTF.Replace(wordFonttbl.Value,fonttbl );
-                  // The rewritten template is re-encoded with the system default code page and
-                  // replaces the caller's stream.
-                  Stream tplNew = new MemoryStream(System.Text.Encoding.Default.GetBytes(newRTF));
+                  // The rewritten template is encoded back with code page 1251, as GetFonts read it,
+                  // and replaces the caller's stream.
+                  Stream tplNew = new MemoryStream(System.Text.Encoding.GetEncoding(1251).GetBytes(newRTF));
                   tpl = tplNew;
             	}
             	
@@ -175,7 +174,7 @@ namespace GALRIRIX.UDoc.Reportf
         {
             if (_Fonts!=null) _Fonts=null;
         	long s=tpl.Position;
-            _Fonts=ParseFonttbl(new StreamReader(tpl).ReadToEnd(),ref tpl);
+            _Fonts=ParseFonttbl(new StreamReader(tpl, Encoding.GetEncoding(1251)).ReadToEnd(),ref tpl);
             tpl.Position=s;
             return _Fonts;
         }

@@ -192,7 +192,8 @@ namespace GALRIRIX.UDoc.Reportf
             int index = content.IndexOf("\\par");
             if (index >= 0) content = content.Remove(index, 5);
 
-            ASCIIEncoding encoding = new ASCIIEncoding();
+            // Each char holds one template byte; Latin-1 gives the same bytes back.
+            Encoding encoding = Encoding.GetEncoding(28591);
             if (CurrentRoot != null)
             {
                 // The collected table section is rendered once for each row of the current
@@ -746,8 +747,8 @@ namespace GALRIRIX.UDoc.Reportf
             // decoded.
             str = Regex.Replace(str, @"\\[a-z]+\d*", string.Empty);
 
-            // Each \'xx escape is decoded as a code page 1251 byte and re-encoded to the system
-            // default code page before replacement.
+            // Each \'xx escape is decoded as a code page 1251 byte and converted to UTF-16 before
+            // replacement, whatever the system code page.
             var matches = Regex.Matches(str, @"\\'([a-z]{2}|[a-z][0-9]|[0-9]{2}|[0-9][a-z])");
             foreach (Match m in matches)
             {
@@ -757,10 +758,10 @@ namespace GALRIRIX.UDoc.Reportf
                 if (byte.TryParse(num, System.Globalization.NumberStyles.HexNumber, null, out eng_char))
                 {
                     Encoding srcEncoding = Encoding.GetEncoding(1251);
-                    Encoding dstEncoding = Encoding.Default;
+                    Encoding dstEncoding = Encoding.Unicode;
                     byte[] srcbytes = { eng_char };
                     var res = Encoding.Convert(srcEncoding, dstEncoding, srcbytes);
-                    str = str.Replace(m.Value, Encoding.Default.GetString(res));
+                    str = str.Replace(m.Value, dstEncoding.GetString(res));
                 }
             }
 
