@@ -110,7 +110,7 @@ namespace meo
             for (int i = startRowIndex; i <= sheet.LastRowNum; ++i)
             {
                 IRow row = sheet.GetRow(i);
-                if (row == null || row.LastCellNum <= 0)
+                if (row == null || row.LastCellNum <= startColumnIndex)
                 {
                     continue;
                 }

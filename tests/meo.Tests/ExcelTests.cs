@@ -23,8 +23,10 @@ namespace meo.Tests
             Directory.Delete(dir, true);
         }
 
+        private string name_cell = "$A$1";
+
         /// <summary>
-        /// A sheet "Список" with a header row 1 (the named cell A1) and the given rows below it.
+        /// A sheet "Список" with a header row 1 (the named cell name_cell) and the given rows below it.
         /// </summary>
         private string CreateWorkbook(string[] names, params object[][] rows)
         {
@@ -55,7 +57,7 @@ namespace meo.Tests
             {
                 IName n = workbook.CreateName();
                 n.NameName = name;
-                n.RefersToFormula = "'Список'!$A$1";
+                n.RefersToFormula = "'Список'!" + name_cell;
             }
             string file = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".xlsx");
             using (var fs = new FileStream(file, FileMode.Create))
@@ -79,10 +81,12 @@ namespace meo.Tests
         }
 
         [Fact]
-        public void SnilsLayout_SnilsKeptNamesNormalised()
+        public void SnilsLayout_SnilsKeptNamesNormalised_NoteLeftOfTableSkipped()
         {
+            name_cell = "$C$1";
             string file = CreateWorkbook(new[] { "НОМЕР_СНИЛС" },
-                new object[] { "123-456-789 01", "сидоров", "пётр", "ильич", "сварщик" });
+                new object[] { "", "", "123-456-789 01", "сидоров", "пётр", "ильич", "сварщик" },
+                new object[] { "Примечание" });
 
             string[][] rows = ExcelReadHelper.ReadFromFile(file);
 
