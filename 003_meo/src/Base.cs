@@ -42,9 +42,9 @@ namespace meo
         }
 
         /// <summary>
-        /// ires is left unchanged when the key is missing, so the caller's value acts as the
-        /// default. If the value is not an Int32 and its text does not parse, TryParse writes 0
-        /// into ires.
+        /// ires is left unchanged when the key is missing or its value is null, so the caller's
+        /// value acts as the default. If the value is not an Int32 and its text does not parse,
+        /// TryParse writes 0 into ires.
         /// </summary>
         public static void SafeGetDictionaryIntField(Dictionary<string, object> d, string name, ref int ires)
         {
@@ -54,7 +54,7 @@ namespace meo
                 // A boxed Int32 is unboxed directly; any other type goes through its text form.
                 if (value is Int32)
                     ires = (int)value;
-                else
+                else if (value != null)
                     Int32.TryParse(value.ToString(), out ires);
             }
         }
@@ -535,9 +535,9 @@ namespace meo
             res.Name = SafeGetDictionaryField(d, "title");
             res.OGRN = SafeGetDictionaryField(d, "ogrn");
             res.OKVED = SafeGetDictionaryField(d, "okved");
-            // Anything other than exactly "0", including a missing key, reads as a budget
-            // organization, matching FromRow.
-            res.IsBudget = ("0" != SafeGetDictionaryField(d, "budget"));
+            // Anything other than exactly "0" or "False" (a boolean, as ToJson writes it),
+            // including a missing key, reads as a budget organization.
+            res.IsBudget = !new[] { "0", "False" }.Contains(SafeGetDictionaryField(d, "budget"));
             res.AddressText = SafeGetDictionaryField(d, "address");
             res.AddressCity = SafeGetDictionaryField(d, "address_city");
             res.AddressProvince = SafeGetDictionaryField(d, "address_province");

@@ -23,5 +23,14 @@ namespace meo.Tests
             Assert.Equal(expected_text, Customer.CompareCustomers(file, db, ref auto_update));
             Assert.Equal(expected_auto_update, auto_update);
         }
+
+        [Fact]
+        public void CustomerFromContent_BudgetFalseAndNullCounter()
+        {
+            // "budget" as Customer.ToJson writes it, a counter that came as null.
+            Customer customer = MeoDataHelper.GetCustomer("{\"data\":{\"MedicalCustomer\":{\"1\":{\"budget\":false,\"nums_all_total\":null}}}}");
+            Assert.False(customer.IsBudget);
+            Assert.Equal(0, customer.nums_all_total);
+        }
     }
 }
