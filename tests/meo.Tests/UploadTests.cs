@@ -187,6 +187,14 @@ namespace meo.Tests
         }
 
         [Fact]
+        public void CardCopy_HasItsOwnPassport()
+        {
+            Record card = new Record { passport = new meo.xml.passport { number = "1" } };
+            new Record(card).passport.number = "2";
+            Assert.Equal("1", card.passport.number);
+        }
+
+        [Fact]
         public void NewCustomer_RegistersCustomerInspectionAndAllCards()
         {
             string content = Content("10.11", "Иванов Иван Иванович", "Петров Пётр Петрович", "Сидоров Сидор Сидорович");

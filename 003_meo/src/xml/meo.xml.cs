@@ -89,8 +89,6 @@ namespace meo.xml
 			{
 				passport.CopyFromTo(from.passport, to.passport);
 			}
-
-			to.passport = from.passport;
 			to.phoneNumber = from.phoneNumber;
 			to.address = from.address;
 			to.addressFact = from.addressFact;
