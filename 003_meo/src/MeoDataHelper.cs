@@ -186,7 +186,7 @@ namespace meo
     {
       using (System.Security.Cryptography.MD5 md5_hash = MD5.Create())
       {
-        return BitConverter.ToString(md5_hash.ComputeHash(Encoding.Default.GetBytes(content))).Replace("-", String.Empty);
+        return BitConverter.ToString(md5_hash.ComputeHash(Encoding.GetEncoding(1251).GetBytes(content))).Replace("-", String.Empty);
       }
     }
 

@@ -61,6 +61,24 @@ namespace meo.Tests
         }
 
         [Fact]
+        public void Mee_WrittenOnHomeSystemKeepsItsChecksum()
+        {
+            // The checksum part as the product writes it where the ANSI code page is 1251.
+            string file = Path.Combine(dir, "home.mee");
+            MeoDataHelper.WriteMee(MeoContent, file);
+            using (Package package = Package.Open(file, FileMode.Open))
+            using (Stream part = package.GetPart(PackUriHelper.CreatePartUri(new Uri("content.checksum.txt", UriKind.Relative))).GetStream(FileMode.Create))
+            {
+                byte[] home = Encoding.UTF8.GetBytes("«¬Л‡¬±\u0013щ‰(\u00161Х\u001D@\u00106PЩ\u001A2.inЯ:\u0011з–Ѕ\u0005B„\u0011{fћу\u001Dµ");
+                part.Write(home, 0, home.Length);
+            }
+
+            bool checksum_ok = false;
+            MeoDataHelper.ReadMee(file, ref checksum_ok);
+            Assert.True(checksum_ok);
+        }
+
+        [Fact]
         public void Mec_RoundTripIntoMeoContent()
         {
             string file = Path.Combine(dir, "list.mec");
