@@ -135,10 +135,9 @@ namespace meo
 
         public static List<Record> ReadRecordsFromXmlFile(string xml_file_name)
         {
-            // A TextReader decodes with the system ANSI code page, so the encoding named in the
-            // XML declaration is not used. Files written by WriteRecordsToXmlFile use
-            // StreamWriter's UTF-8.
-            using (TextReader reader = new StreamReader(xml_file_name, System.Text.Encoding.Default))
+            // A TextReader decodes with the encoding given here, not the one named in the XML
+            // declaration: UTF-8, as WriteRecordsToXmlFile writes with StreamWriter.
+            using (TextReader reader = new StreamReader(xml_file_name, System.Text.Encoding.UTF8))
             {
                 System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(List<Record>));
                 List<Record> d = (List<Record>)serializer.Deserialize(reader);
