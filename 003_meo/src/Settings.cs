@@ -207,8 +207,14 @@ namespace meo
             // The resolver is null so DTDs and external entities in the file are not fetched.
             reader.XmlResolver = null;
             XmlDocument xmlDocument = new XmlDocument();
-            xmlDocument.Load(reader);
-            reader.Close();
+            try
+            {
+                xmlDocument.Load(reader);
+            }
+            finally
+            {
+                reader.Close();
+            }
 
             return xmlDocument;
         }

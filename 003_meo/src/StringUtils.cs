@@ -15,7 +15,7 @@ namespace meo
         /// <summary>
         /// Matches ASCII and other Unicode decimal digits, one or more, across the whole string.
         /// </summary>
-        private static Regex rxNums = new Regex(@"^\d+$");
+        private static Regex rxNums = new Regex(@"^\d+\z");
         private static char[] listSeparators = new char[] { ',', ';' };
 
         /// <summary>

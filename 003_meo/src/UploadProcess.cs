@@ -305,11 +305,10 @@ namespace meo
             
             if (ProcessProgress_DoStop(Msg("Обновляем индексы для поиска совпадающих карт {"))) return true;
 
-            // The results are ignored, so a stop requested while one index rebuilds only ends that
-            // index. The next index still runs.
-            Prep_RecordIndex_DoStop("FirstName");
-            Prep_RecordIndex_DoStop("MiddleName");
-            Prep_RecordIndex_DoStop("LastName");
+            // A stop requested while one index rebuilds ends that index and skips the rest.
+            if (Prep_RecordIndex_DoStop("FirstName")) return true;
+            if (Prep_RecordIndex_DoStop("MiddleName")) return true;
+            if (Prep_RecordIndex_DoStop("LastName")) return true;
             
             return ProcessProgress_DoStop(Msg("Обновили индексы для поиска совпадающих карт  }"));
         }
