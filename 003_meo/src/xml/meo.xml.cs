@@ -89,6 +89,7 @@ namespace meo.xml
 			{
 				passport.CopyFromTo(from.passport, to.passport);
 			}
+
 			to.phoneNumber = from.phoneNumber;
 			to.address = from.address;
 			to.addressFact = from.addressFact;
