@@ -171,7 +171,7 @@ namespace meo
 		{
 			log.Debug("LockedNew {");
 			CurrentFileName = null;
-			m_Browser.Document.InvokeScript("cpw_meo_arm_СlearContent");
+			m_Browser.Document.InvokeScript("cpw_meo_arm_ClearContent");
 			LockedUpdateRevision_NoNeedSave();
 			log.Debug("LockedNew }");
 		}

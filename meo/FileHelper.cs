@@ -187,7 +187,7 @@ namespace meo
         /// <summary>
         /// Список контингента .mec для оценки стоимости осмотра.
         /// </summary>
-        public static void ExportToMeс(IWin32Window owner, IModel content)
+        public static void ExportToMec(IWin32Window owner, IModel content)
         {
             if (!CanExport(owner, content))
                 return;

@@ -223,7 +223,7 @@ namespace meo.Forms
             byte[] closing_bytes = Encoding.ASCII.GetBytes(Encoding.ASCII.GetString(boundarybytes).TrimEnd() + "--\r\n");
             request_stream.Write(closing_bytes, 0, closing_bytes.Length);
         }
-        public static string HttpUPostploadFile(string url, out HttpStatusCode status, string file_path, string file_param_name, string file_contentType, Action<System.IO.Stream> write_content_to_stream, params string[] parameters)
+        public static string HttpPostUploadFile(string url, out HttpStatusCode status, string file_path, string file_param_name, string file_contentType, Action<System.IO.Stream> write_content_to_stream, params string[] parameters)
         {
             string boundary = "---------------------------" + DateTime.Now.Ticks.ToString("x");
             byte[] nlbytes = System.Text.Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
@@ -249,7 +249,7 @@ namespace meo.Forms
             
             byte[] bСписокКонтингента = PrepareMec(СписокКонтингента);
 
-            return ExternalHelper.HttpUPostploadFile(url, out status, "СписокКонтингента.mec", "СписокКонтингента", "application/zip", 
+            return ExternalHelper.HttpPostUploadFile(url, out status, "СписокКонтингента.mec", "СписокКонтингента", "application/zip", 
                 (req_stream) =>  { req_stream.Write(bСписокКонтингента, 0, bСписокКонтингента.Length);}, new[] { "Адресаты", Адресаты, "Комментарий", Комментарий }
                 );
         }

@@ -296,7 +296,7 @@ namespace meo.Forms
 
         void fileMenuExportForEstimation_Click(object sender, EventArgs e)
         {
-            FileHelper.ExportToMeс(this, Content);
+            FileHelper.ExportToMec(this, Content);
         }
 
         void fileMenuImportForEstimation_Click(object sender, EventArgs e)

@@ -107,7 +107,7 @@ namespace meo.Tests
             // file bytes with a line break and dashes, as a zip may hold
             byte[] mec = Encoding.ASCII.GetBytes("PK\r\n--\r\n\r\nlist.xml");
             HttpStatusCode status;
-            string answer = ExternalHelper.HttpUPostploadFile(m_Market.BaseUrl + "price_request", out status,
+            string answer = ExternalHelper.HttpPostUploadFile(m_Market.BaseUrl + "price_request", out status,
                 "СписокКонтингента.mec", "СписокКонтингента", "application/zip",
                 s => s.Write(mec, 0, mec.Length),
                 "Адресаты", "clinic@example.ru", "Комментарий", "до 1 июля");

@@ -308,7 +308,7 @@ function cpw_meo_arm_SetContentFromFile(content, format) {
     cpw_meo_arm_Changed();
 }
 
-function cpw_meo_arm_СlearContent() {
+function cpw_meo_arm_ClearContent() {
     cpw_meo_arm_Content = cpw_meo_arm_EmptyContent();
     cpw_meo_arm_Complete(cpw_meo_arm_Content);
     cpw_meo_arm_Changed();
