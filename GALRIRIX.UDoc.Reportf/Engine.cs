@@ -138,8 +138,7 @@ namespace GALRIRIX.UDoc.Reportf
                   newRTF=newRTF.Replace(wordFonttbl.Value,fonttbl );
                   // The rewritten template is encoded back with code page 1251, as GetFonts read it,
                   // and replaces the caller's stream.
-                  Stream tplNew = new MemoryStream(System.Text.Encoding.GetEncoding(1251).GetBytes(newRTF));
-                  tpl = tplNew;
+                  tpl = new MemoryStream(System.Text.Encoding.GetEncoding(1251).GetBytes(newRTF));
             	}
             	
             }
@@ -219,9 +218,9 @@ namespace GALRIRIX.UDoc.Reportf
               bool functionClose = false;
               char NewChar;
             
-              TextWriter TxtCilp = new TextWriter(report);
-              ParamWriter ParamCilp = new ParamWriter(context);
-              TableWriter TableCilp = new TableWriter(report);
+              TextWriter TxtClip = new TextWriter(report);
+              ParamWriter ParamClip = new ParamWriter(context);
+              TableWriter TableClip = new TableWriter(report);
               NullWriter NullClip = new NullWriter();
               FunctionWriter functionClip = new FunctionWriter(context,isLast);
         
@@ -238,7 +237,7 @@ namespace GALRIRIX.UDoc.Reportf
               	}
               }
 
-              WriterByContext = TxtCilp;
+              WriterByContext = TxtClip;
             
               while (tpl.Position < tpl.Length)
               {
@@ -263,10 +262,10 @@ namespace GALRIRIX.UDoc.Reportf
                   // The order of the tests matters: a '#' only switches between text and
                   // parameter, and only after a ')' does it end a function.
                   if (IsTxtContext() && NewChar == '#')
-                      ChangeWriter(ParamCilp);
+                      ChangeWriter(ParamClip);
                   else
                       if (IsParamContext() && NewChar=='#')
-                      ChangeWriter(TxtCilp);
+                      ChangeWriter(TxtClip);
                   else
                       if(IsParamContext() && NewChar=='$')
                   {
@@ -281,18 +280,18 @@ namespace GALRIRIX.UDoc.Reportf
                   } else
                   if (IsFunctionContext() && functionClose!=false && NewChar=='#')
                   {
-                      ChangeWriter(TxtCilp);
+                      ChangeWriter(TxtClip);
                       functionClose=false;     
                   }
                   else
                                         if (IsParamContext() && NewChar == '[' && CountOpen == 1)
-                      ChangeWriter(TableCilp);
+                      ChangeWriter(TableClip);
                   else
                                         if (IsTableContext() && NewChar == ']' && CountOpen == 0)
                       ChangeWriter(NullClip);
                   else
                                         if (IsNullContext() && NewChar == '#')
-                      ChangeWriter(TxtCilp);
+                      ChangeWriter(TxtClip);
                   else
                       WriterByContext.PushToStream(ref NewChar);
                   
@@ -302,7 +301,7 @@ namespace GALRIRIX.UDoc.Reportf
               {
               	LogUtils.RunFormLog(_parentLogForm);
               }
-              else LogUtils.ClosLogForm();
+              else LogUtils.CloseLogForm();
               // The parent form and the ShowLog flag apply to one pass only and must be set again
               // before the next one.
               _parentLogForm = null;

@@ -215,7 +215,7 @@ namespace GALRIRIX.UDoc.Reportf
                     // functions keep working inside table rows.
                     if (Engine.StoreFunctions != null)
                     {
-                        foreach (IFunctions func in Reportf.Engine.StoreFunctions)
+                        foreach (IFunctions func in Engine.StoreFunctions)
                         {
                             store.AddFunctions(func);
                         }
@@ -659,17 +659,8 @@ namespace GALRIRIX.UDoc.Reportf
             return function;
         }
 
-        private IFunctionParameter HandingText(string str)
+        private IFunctionParameter HandlingText(string str)
         {
-            StringBuilder s = new StringBuilder();
-
-            for (int i = 0; i < str.Length; i++)
-            {
-                s.Append(str[i]);
-            }
-
-            str = s.ToString();
-
             // Line breaks, tabs and braces are stripped first, so the function text is split only
             // on spaces.
             str = Regex.Replace(str, @"(\r|\n|\t|{|})+", string.Empty);
@@ -685,8 +676,7 @@ namespace GALRIRIX.UDoc.Reportf
             // which removes control words that split the function text.
             for (int i = 1; i < result.Length; i++)
             {
-                string c = "'";
-                if ((result[i] == string.Empty) || result[i][0] != '\'' || ((result[i].Length > 1) && result[i][1] == c[0]))
+                if ((result[i] == string.Empty) || result[i][0] != '\'' || ((result[i].Length > 1) && result[i][1] == '\''))
                 {
                     if (isChange == false)
                     {
@@ -704,7 +694,7 @@ namespace GALRIRIX.UDoc.Reportf
                     {
                         for (int b = 0; b < result[i].Length; b++)
                         {
-                            if (result[i][b] != '\\' || (result[i][b] == '\\' && result[i].Length > 1 && result[i][b + 1] == c[0]))
+                            if (result[i][b] != '\\' || (result[i][b] == '\\' && result[i].Length > 1 && result[i][b + 1] == '\''))
                             {
                                 if (IsRemovedBackSlash == false)
                                 {
@@ -812,7 +802,7 @@ namespace GALRIRIX.UDoc.Reportf
             {
                 // The function text is parsed and run only when the switch goes to a text writer;
                 // for any other writer the buffer is ignored.
-                IFunctionParameter fn = HandingText(buffer.ToString().Trim());
+                IFunctionParameter fn = HandlingText(buffer.ToString().Trim());
 
                 // IfNotLast produces output on every row except the last one; every other function
                 // always runs.

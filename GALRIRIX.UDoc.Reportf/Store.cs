@@ -134,13 +134,12 @@ namespace GALRIRIX.UDoc.Reportf
 		   // Scalar array items become string parameters, with JSON null kept as a null value; any
 		   // other item becomes an object parameter parsed from its own JSON text, or, for an inner
 		   // array, holding that array under the same key.
-		   data.Add(key.ToString(),collection = new CollectionParameter() {Parent = data});
+		   data.Add(key,collection = new CollectionParameter() {Parent = data});
 		   foreach (var item in value)
 		   {
 		   	 JValue jValue = item as JValue;
 		   	 if (jValue!=null) {
-		   	 	IStringParameter tmpObj;
-		   	 	collection.Add(tmpObj=new StringParameter(jValue.Value == null ? null : jValue.Value.ToString()){Parent = collection});
+		   	 	collection.Add(new StringParameter(jValue.Value == null ? null : jValue.Value.ToString()){Parent = collection});
 		   	 }
 		   	 else {
 		   	 	IObjectParameter  tmp; 
@@ -314,8 +313,7 @@ namespace GALRIRIX.UDoc.Reportf
            // Adds the entry when either the name or the value is non-empty.
            if (!string.IsNullOrEmpty(nameParameter) || !string.IsNullOrEmpty(value))
            {
-           	IStringParameter tmp;
-           	_Root.Add(nameParameter, tmp = new StringParameter(value));
+           	_Root.Add(nameParameter, new StringParameter(value));
            }
 		}
 		

@@ -30,8 +30,7 @@ namespace GALRIRIX.UDoc.Reportf.Log
         public static void RunFormLog(System.Windows.Forms.Form parentForm)
 		{
 			var log=Log.Instance;
-		    // The ?? null has no effect; the parent form can still be null.
-		    log.LogParentForm= parentForm ?? null;
+		    log.LogParentForm= parentForm;
             log.DataLoadAndRunForm(_logInsertingEmptyParameters);
 
             if (_positionLog != null) log.Location = _positionLog.Value;
@@ -59,7 +58,7 @@ namespace GALRIRIX.UDoc.Reportf.Log
         /// <summary>
        /// Закрывает Лог-форму (Dispose)
        /// </summary>
-       public static void ClosLogForm()
+       public static void CloseLogForm()
        {
        	 var log=Log.Instance;
        	 log.Dispose();
