@@ -1,5 +1,5 @@
-// News and updates (job 12) and the price request (job 10) against the stand-in for the product's
-// site meomarket; the news jobs run in a domain of their own as meo.exe runs them (ProgramDomain).
+// News and updates and the price request against the stand-in for the product's
+// site meomarket; the news checks run in a domain of their own as meo.exe runs them (ProgramDomain).
 using System;
 using System.Collections.Generic;
 using System.IO;

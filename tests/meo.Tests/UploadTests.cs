@@ -77,7 +77,7 @@ namespace meo.Tests
     }
 
     /// <summary>
-    /// Job 6: the upload of a file's customer and cards by UploadProcess, as SelectCustomer.Upload
+    /// The upload of a file's customer and cards by UploadProcess, as SelectCustomer.Upload
     /// runs it after the customer and inspection are chosen, to a КриптоВеб server at a file: address.
     /// </summary>
     public class UploadTests : IClassFixture<TestCertificate>, IDisposable
