@@ -208,9 +208,9 @@ namespace meo
     {
         public Сотрудник CreateAndAdd() 
         {
-            var eplyoee = new Сотрудник();
-            Add(eplyoee);
-            return eplyoee;
+            var сотрудник = new Сотрудник();
+            Add(сотрудник);
+            return сотрудник;
         }
     }
 
@@ -704,19 +704,19 @@ namespace meo
 
             foreach(var i in issues)
             {
-                var iii = (Dictionary<String, Object>)i;
+                var issue = (Dictionary<String, Object>)i;
                 
-                object type1;
+                object issue_type;
 
-                if( !iii.TryGetValue("type",out type1) )
+                if( !issue.TryGetValue("type",out issue_type) )
                 {
                     log.Error("can not find type for record!");
                     continue;
                 }
 
-                if( type == type1.ToString() )
+                if( type == issue_type.ToString() )
                 {
-                    res.Add(iii);
+                    res.Add(issue);
                 }
 
             }
@@ -893,7 +893,7 @@ namespace meo
         public static String ApplyFunctions(String content)
         {
 
-            var resTmp3 = new StringBuilder();
+            var result = new StringBuilder();
             var functions = Functions;
             int curInd = 0;
 
@@ -902,8 +902,7 @@ namespace meo
                 int firstHash = content.IndexOf('#', curInd);
                 if (-1 == firstHash)
                 {
-                    var substr = content.Substring(curInd, content.Length - curInd);
-                    resTmp3.Append(substr);
+                    result.Append(content.Substring(curInd, content.Length - curInd));
                     break;
                 }
                 // Looks for '(' only within MaxFuncNameLength+1 characters after '#', so a '#'
@@ -916,8 +915,7 @@ namespace meo
                 {
                     // Copies up to and including this '#', so the '#' stays in the output and the
                     // next search starts just after it.
-                    var substr = content.Substring(curInd, firstHash - curInd + 1);
-                    resTmp3.Append(substr);
+                    result.Append(content.Substring(curInd, firstHash - curInd + 1));
                     curInd = firstHash + 1;
                     continue;
                 }
@@ -927,8 +925,7 @@ namespace meo
                 Func<String, String> func;
                 if (!functions.TryGetValue(funcNameGoodPot, out func))
                 {
-                    var substr = content.Substring(curInd, firstHash - curInd + 1);
-                    resTmp3.Append(substr);
+                    result.Append(content.Substring(curInd, firstHash - curInd + 1));
                     curInd = firstHash + 1;
                     continue;
                 }
@@ -938,27 +935,23 @@ namespace meo
                 int lastParenInd = content.IndexOf(")#", firstParGood + 1);
                 if (-1 == lastParenInd)
                 {
-                    var substr = content.Substring(curInd, firstHash - curInd + 1);
-                    resTmp3.Append(substr);
+                    result.Append(content.Substring(curInd, firstHash - curInd + 1));
                     curInd = firstHash + 1;
                     continue;
                 }
 
-                var stTmp1 = content.Substring(curInd, firstHash - curInd);
-                resTmp3.Append(stTmp1);
+                result.Append(content.Substring(curInd, firstHash - curInd));
 
                 var appliedVal = content.Substring(firstParGood + 1,
                     lastParenInd - firstParGood - 1);
                 var evaluatedAppliedVal = func.Invoke(appliedVal);
 
-                resTmp3.Append(evaluatedAppliedVal);
+                result.Append(evaluatedAppliedVal);
                 // Skips the two characters of ")#" so the closing '#' cannot start a new call.
                 curInd = lastParenInd + 2;
             }
 
-            var resTmp4 = resTmp3.ToString();
-
-            return resTmp4;
+            return result.ToString();
         }
         #endregion
     }

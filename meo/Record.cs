@@ -23,7 +23,7 @@ namespace meo
         public Record() { }
 
         public Record(Record r)
-            :base((meo.xml.employeeCard)r)
+            :base(r)
         {
         }
 

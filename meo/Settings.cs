@@ -317,9 +317,9 @@ namespace meo
 
                 // The proxy is used only when it is enabled and both server and port are set. A
                 // port that is not a number makes Int32.Parse throw.
-                bool forse_no_proxy = string.IsNullOrEmpty(ProxyPort) || string.IsNullOrEmpty(ProxyServer);
+                bool force_no_proxy = string.IsNullOrEmpty(ProxyPort) || string.IsNullOrEmpty(ProxyServer);
 
-                if ((!IsUseProxy) || forse_no_proxy)
+                if ((!IsUseProxy) || force_no_proxy)
                 {
                     Connection.ShowProgress(p, "    Не используем прокси");
                     connectionCPW.kernel.SetProxy(null);

@@ -42,9 +42,8 @@ namespace meo.Forms
         {
             var heads = document.GetElementsByTagName("head");
             var scriptEl = document.CreateElement("script");
-            var element = scriptEl;
-            element.SetAttribute("type", "text/javascript");
-            element.SetAttribute("src", extension_file_path);
+            scriptEl.SetAttribute("type", "text/javascript");
+            scriptEl.SetAttribute("src", extension_file_path);
             heads[0].AppendChild(scriptEl);
         }
 

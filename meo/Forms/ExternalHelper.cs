@@ -17,14 +17,14 @@ namespace meo.Forms
 
         WebBrowser m_Browser;
     
-        BackgroundWorker m_BackgrowndWorker;
+        BackgroundWorker m_BackgroundWorker;
 
         public ExternalHelper(WebBrowser browser)
         {
             m_Browser = browser;
-            m_BackgrowndWorker = new BackgroundWorker();
-            m_BackgrowndWorker.DoWork += (m_BackgrowndWorker_DoWork);
-            m_BackgrowndWorker.RunWorkerAsync();
+            m_BackgroundWorker = new BackgroundWorker();
+            m_BackgroundWorker.DoWork += (m_BackgroundWorker_DoWork);
+            m_BackgroundWorker.RunWorkerAsync();
         }
 
         string HttpGet(string url, out HttpStatusCode status)
@@ -116,7 +116,7 @@ namespace meo.Forms
                 ajax_requests.Enqueue(new object[] { options, authorization });
         }
 
-        void m_BackgrowndWorker_DoWork(object sender, DoWorkEventArgs e)
+        void m_BackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             while (true)
             {
